@@ -1,0 +1,7 @@
+namespace InstantClientLogic.HardCore
+{
+    class Stage
+    {
+        
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace InstantApp.Views.Controls
+{
+    public class iEntry: Entry
+    {
+        public iEntry()
+        {
+            
+        }
+    }
+}
