@@ -12,7 +12,7 @@ namespace InstantClientLogic.Helpers
         {
             public enum Type
             {
-                Err, Wrn, Info, ResultNotification, Load, Close
+                Err, Wrn, Info, ResultNotification, Load, Close, Dialog, Success, Error = Err, Warning = Wrn, WARNING = Wrn, INFO = Info, Result = ResultNotification
             }
 
             public object sender;

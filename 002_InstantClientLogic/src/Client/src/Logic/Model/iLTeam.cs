@@ -1,3 +1,4 @@
+using InstantClientLogic.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
