@@ -21,5 +21,13 @@ namespace InstantApp.Tests
             Assert.Equal("Match", ReX.Get("Match"));
             Assert.Equal("NoSuchKey", ReX.Get("NoSuchKey"));
         }
+
+        [Fact]
+        public void CupResultTextsFollowMadeItTo()
+        {
+            Assert.Equal("", new iLTeam().__Cup_Result);
+            Assert.Equal("4", new iLTeam { MadeItTo = "A" }.__Cup_Result);
+            Assert.Equal("Round2", new iLTeam { MadeItTo = "2" }.__Cup_Result);
+        }
     }
 }
