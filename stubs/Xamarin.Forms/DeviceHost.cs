@@ -61,6 +61,9 @@ namespace Xamarin.Forms.Internals
 
         public static bool IsUiThread { get { return Thread.CurrentThread.ManagedThreadId == _uiThreadId; } }
 
+        /// <summary>Whether a thread was made the UI thread (work from other threads is then posted to it).</summary>
+        public static bool HasUiThread { get { return _uiThreadId != -1; } }
+
         /// <summary>Makes the calling thread the UI thread.</summary>
         public static void InstallUiThread()
         {

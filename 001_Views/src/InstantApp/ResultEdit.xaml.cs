@@ -1,13 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using InstantClientLogic.Services;
-using InstantClientLogic.Services.Contracts;
-using InstantClientLogic.Services.TranslationService;
-using InstantClientLogic.Entity;
-using InstantClientLogic.Util;
-using InstantClientLogic.Exceptions;
-using InstantClientLogic.ServerCommunication.Commands;
-using InstantClientLogic.ServerCommunication.Events;
 using Xamarin.Forms.Xaml;
 using InstantApp.Views;
 using Microsoft.AppCenter.Analytics;
@@ -18,11 +11,6 @@ namespace InstantApp.Views
     public partial class ResultEdit : EditView
     {
         private const string StatusVisibleParameter = "true,false,LIVE,DONE";
-
-        public ResultEdit()
-        {
-            InitializeComponent();
-        }
 
         private ViewCell CreateResultCell()
         {

@@ -24,17 +24,21 @@ namespace InstantApp.Views
             };
 
 		}
+
+        public AdminMatchOverview (bool fastMode) : this()
+        {
+            FastMode = fastMode;
+        }
        
         protected void TryList()
         {
             if (SortDone) return;
-            if (Handler.Current.Event == null || Handler.Current.Event.Rounds == null || Handler.Current.Event.Games == null) return;
-            if (Handler.Current.Event.Rounds.Sorted) return;
-            if (this.FastMode && Handler.Current.Event.Games.Count > 100) return;
+            if (Handler.Current.Event == null || Handler.Current.Event.Matches == null) return;
+            if (this.FastMode && Handler.Current.Event.Matches.Count > 100) return;
             UserDialogs.Instance.Loading("Sorting ...", null, null, true, MaskType.Black);
             
             SortDone = true;
-            Handler.Current.Event.Rounds.Sort();
+            Handler.Current.Event.Matches.Sort((a, b) => a.StartTime.CompareTo(b.StartTime));
         }
 
         private async void OnSelect(object sender, ItemTappedEventArgs e)

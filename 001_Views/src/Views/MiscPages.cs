@@ -124,6 +124,23 @@ namespace InstantApp.Views
         }
     }
 
+    /**
+     * Returns the first parameter if value is the id of the followed team,
+     * otherwise the second
+     */
+    class IsSelectedTeam : IValueConverter {
+        object IValueConverter.Convert (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            var p = ((string)parameter).Split (',');
+            if (Handler.Current.Team != null && (string)value == Handler.Current.Team._id)
+                return p [0];
+            return p [1];
+        }
+
+        object IValueConverter.ConvertBack (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+            throw new NotImplementedException ();
+        }
+    }
+
     public partial class DevInfo : ContentPage {
         public DevInfo () {
             InitializeComponent ();

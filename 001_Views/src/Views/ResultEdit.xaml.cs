@@ -38,6 +38,7 @@ namespace InstantApp.Views
             IsEditMode = isEdit;
 
             InitializeComponent();
+            theList.ItemTemplate = new DataTemplate(CreateResultCell);
             try
             {
                 _match = theMatch;

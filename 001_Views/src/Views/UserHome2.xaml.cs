@@ -1,4 +1,3 @@
-using InstantApp.Globals;
 using InstantApp.Views.Controls;
 using InstantClientLogic;
 using InstantClientLogic.Helpers;

@@ -1,10 +1,6 @@
 using System;
 using Xamarin.Forms;
-using ILResources;
-using InstantClientLogic.Data;
 using InstantClientLogic;
-using InstantApp.Utilities;
-using InstantApp.Controller;
 using Xamarin.Essentials;
 using InstantApp.Views.Controls;
 using Microsoft.AppCenter.Analytics;
@@ -15,10 +11,6 @@ namespace InstantApp.Views
     public partial class UserListTeams : iLBasePage
     {
         #region
-
-        public static readonly BindableProperty CurrentCatFilterProperty = BindableProperty.Create(nameof(CurrentCatFilter), typeof(string), typeof(UserListTeams), CATEGORY.All, BindingMode.TwoWay);
-
-        public static readonly BindableProperty SportKeyProperty = BindableProperty.Create(nameof(SportKey), typeof(string), typeof(UserListTeams), null, BindingMode.TwoWay);
 
         public DataTemplate LoadDataTemplate => new DataTemplate(() =>
         {
@@ -73,7 +65,7 @@ namespace InstantApp.Views
             {
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalOptions = LayoutOptions.Start,
-                Text = ILResources.LocalizeResources.Instance.Get("MatchesTableHeading"),
+                Text = Converter.ResX.Get("MatchesTableHeading"),
                 TextColor = Xamarin.Forms.Color.Black,
                 HorizontalTextAlignment = TextAlignment.Start,
                 Padding = new Thickness(0),
@@ -87,7 +79,7 @@ namespace InstantApp.Views
             var lblDif = new Label
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
-                Text = ILResources.LocalizeResources.Instance.Get("DiffTableHeading"),
+                Text = Converter.ResX.Get("DiffTableHeading"),
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 TextColor = Xamarin.Forms.Color.Black,
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -106,7 +98,7 @@ namespace InstantApp.Views
             {
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalOptions = LayoutOptions.End,
-                Text = ILResources.LocalizeResources.Instance.Get("PointsTableHeading"),
+                Text = Converter.ResX.Get("PointsTableHeading"),
                 TextColor = Xamarin.Forms.Color.Black,
                 HorizontalTextAlignment = TextAlignment.End,
                 Padding = new Thickness(0),
@@ -151,7 +143,7 @@ namespace InstantApp.Views
             {
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalOptions = LayoutOptions.End,
-                Text = ILResources.LocalizeResources.Instance.Get("ResultCupTableHeading"),
+                Text = Converter.ResX.Get("ResultCupTableHeading"),
                 TextColor = Xamarin.Forms.Color.Black,
                 HorizontalTextAlignment = TextAlignment.End,
                 Style = (Style)GetStaticResource("teamsListText")
@@ -178,31 +170,6 @@ namespace InstantApp.Views
 
             Application.Current.Resources.TryGetValue(key, out value);
             return value;
-        }
-
-        /// <summary>Initializes a new intance of the <see cref="UserListTeams" /> class.</summary>
-        public UserListTeams()
-        {
-            _displayCup = false;
-            SetBinding(CurrentCatFilterProperty, new Binding("CategoryFilter", BindingMode.TwoWay));
-            SetBinding(SportKeyProperty, new Binding("SportKey", BindingMode.TwoWay));
-
-            InitializeComponent();
-
-            Title = LocalizeResources.Instance.Get("PageTitleResultsTables");
-        }
-
-        /// <summary>Handles the Tapped event of the LblScore control.</summary>
-        public void OnScoreTapped(object sender, EventArgs args)
-        {
-             Analytics.TrackEvent("OnScoreTapped click");
-
-            var page =
-                new Views.UserListTeamsFull(ResultInfo,
-                                                calculatedTeams,
-                                                _displayCup);
-
-            Navigation.PushAsync(page);
         }
     }
 }

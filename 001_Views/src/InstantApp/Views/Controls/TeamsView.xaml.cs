@@ -1,5 +1,4 @@
 using System;
-using InstantClientLogic.Communication;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using System.Linq;

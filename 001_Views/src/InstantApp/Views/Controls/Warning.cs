@@ -1,6 +1,5 @@
 using InstantApp.Views.Converter;
 using InstantClientLogic.Model;
-using InstantClientLogic.ModelRequestResponse;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -83,11 +83,11 @@ namespace InstantApp.Views.Controls
             card.entryValueText.Text = (string)newValue;
         }
 
-        private void Handle_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void Handle_PropertyChanged(object sender, TextChangedEventArgs e)
         {
             if (OnTextChanged != null)
             {
-                OnTextChanged(sender, e);
+                OnTextChanged(sender, new PropertyChangedEventArgs("Text"));
             }
 
            

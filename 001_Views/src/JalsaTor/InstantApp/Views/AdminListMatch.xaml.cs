@@ -1,5 +1,4 @@
 using System;
-using InstantClientLogic.DTO;
 using InstantApp.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
-using InstantApp.Helpers;
-using InstantApp.Presenter;
 using InstantApp.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using InstantClientLogic.Model;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using InstantApp.Models;
 using InstantApp.Views.Converter;
 
 namespace InstantApp.Views

@@ -1,4 +1,3 @@
-using InstantApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using InstantClientLogic.Model;
-using InstantClientLogic.Model.Data;
 using InstantClientLogic.Helpers;
 using Xamarin.Forms.Internals;
 using System.Runtime.CompilerServices;

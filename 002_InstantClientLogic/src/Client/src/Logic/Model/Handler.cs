@@ -43,9 +43,12 @@ namespace InstantClientLogic.Model
             get { return _team; }
             set { _team = value; OnPropertyChanged("Team"); }
         }
+        /// <summary>
+        /// The selected tournament, else the event's first.
+        /// </summary>
         public iLTournament Tournament
         {
-            get { return _tournament; }
+            get { return _tournament ?? Event?.Tournaments?.FirstOrDefault(); }
             set { _tournament = value; OnPropertyChanged("Tournament"); }
         }
         public iLField Field

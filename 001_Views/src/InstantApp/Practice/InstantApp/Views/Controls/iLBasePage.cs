@@ -48,7 +48,7 @@ namespace InstantApp.Views.Controls
             NotificationCenter.ShowMessage(Title, Message, Level);
         }
 
-        protected async void CallService(Func<Task> serviceToCall, Action contineWith, ActivityIndicator spinner)
+        protected async void CallService(Func<Task> serviceToCall, Action contineWith, ActivityIndicator spinner = null)
         {
             bool connected = false;
             while (!connected)

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using InstantApp.Views.Converter;
 using InstantClientLogic;
-using InstantClientLogic.Classes;
 using InstantClientLogic.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,3 @@
-using InstantApp.DbModel;
-using InstantApp.ViewModels;
 using InstantApp.Views.Converter;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,93 +7,6 @@ namespace InstantApp.Views.Controls
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MatchView : ContentView
 	{
-		public static readonly BindableProperty MatchProperty = BindableProperty.Create(
-		propertyName: "Match",
-		returnType: typeof(InstantApp.DbModel.Match),
-		declaringType: typeof(MatchView),
-		defaultValue: default(InstantApp.DbModel.Match),
-		propertyChanged: OnItemUpdated);
-
-		/// <summary>
-		/// Internal callback for item updated
-		/// </summary>
-		/// <param name="bindable"></param>
-		/// <param name="oldData"></param>
-		/// <param name="newData"></param>
-		static void OnItemUpdated(BindableObject bindable, object oldData, object newData)
-		{
-			// continue only when match is not null
-			if (newData != null && bindable is MatchView matchView)
-			{
-				matchView.MatchViewModel = ViewModelLoader.GetMatchViewModel((InstantApp.DbModel.Match)newData, matchView.ParentView);
-				matchView.BindingContext = matchView.MatchViewModel;
-			}
-		}
-
-		/// <summary>
-		/// Class constructor
-		/// </summary>
-		public MatchView()
-		{
-			this.InitializeComponent();
-		}
-
-		/// <summary>
-		/// Get value of Match property
-		/// </summary>
-		public InstantApp.DbModel.Match Match
-		{
-			get
-			{
-				return (InstantApp.DbModel.Match)GetValue(MatchProperty);
-			}
-			set
-			{
-				SetValue(MatchProperty, value);
-			}
-		}
-
-		public static readonly BindableProperty MatchViewModelProperty = BindableProperty.Create(
-		propertyName: "MatchViewModel",
-		returnType: typeof(MatchViewModel),
-		declaringType: typeof(MatchView));
-
-		/// <summary>
-		/// Get value of MatchViewModel property
-		/// </summary>
-		public MatchViewModel MatchViewModel
-		{
-			get
-			{
-				return (MatchViewModel)GetValue(MatchViewModelProperty);
-			}
-			set
-			{
-				SetValue(MatchViewModelProperty, value);
-			}
-		}
-
-		public static readonly BindableProperty ParentViewProperty = BindableProperty.Create(
-			propertyName: "ParentView",
-			returnType: typeof(string),
-			declaringType: typeof(MatchView),
-			defaultValue: ParentViews.Unknown);
-
-		/// <summary>
-		/// Get value of ParentView property
-		/// </summary>
-		public string ParentView
-		{
-			get
-			{
-				return (string)GetValue(ParentViewProperty);
-			}
-			set
-			{
-				SetValue(ParentViewProperty, value);
-			}
-		}
-
 		/// <summary>
 		/// Look up a static resource in this view, its parents and the application
 		/// </summary>
@@ -140,7 +51,7 @@ namespace InstantApp.Views.Controls
 		{
 			return new DataTemplate(() =>
 			{
-				var theView = this.FindByName<Element>("theView");
+				var theView = this.theView;
 				var notNull = (IValueConverter)FindStaticResource("NotNull");
 				var isEqual = (IValueConverter)FindStaticResource("IsEqual");
 
