@@ -197,9 +197,9 @@ namespace Device
             else if (e is Slider slider)
                 value = "" + slider.Value;
             else if (e is DatePicker date)
-                value = date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "yyyy-MM-dd" : date.Format);
+                texts.Add(value = date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "yyyy-MM-dd" : date.Format));
             else if (e is TimePicker time)
-                value = time.Time.ToString(@"hh\:mm");
+                texts.Add(value = time.Time.ToString(@"hh\:mm"));
             else if (e is Picker picker)
             {
                 texts.Add(picker.Title);
@@ -291,7 +291,9 @@ namespace Device
         {
             if (!string.IsNullOrEmpty(e.StyleId))
                 return e.StyleId;
-            return _names.TryGetValue(e, out var name) ? name : null;
+            if (_names.TryGetValue(e, out var name))
+                return name;
+            return string.IsNullOrEmpty(e.AutomationId) ? null : e.AutomationId;
         }
 
         /// <summary>

@@ -194,15 +194,24 @@ namespace Device
         }
 
         /// <summary>
-        /// Picks a date (DatePicker), a time (TimePicker) or an item by its text (Picker).
+        /// Picks a date (DatePicker), a time (TimePicker) or an item by its text (Picker); name may be a shown text too.
+        /// The picker has the focus while its dialog is open, as on the phone.
         /// </summary>
         public void Pick(string name, string value)
         {
-            var element = Find<Element>(name);
+            var element = Find<Element>(name) ?? Draw().Find(name).Element;
             if (element is DatePicker date)
+            {
+                date.Focus();
                 date.Date = DateTime.Parse(value);
+                date.Unfocus();
+            }
             else if (element is TimePicker time)
+            {
+                time.Focus();
                 time.Time = TimeSpan.Parse(value);
+                time.Unfocus();
+            }
             else
             {
                 var picker = (Picker)element;

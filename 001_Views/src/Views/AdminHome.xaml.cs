@@ -87,7 +87,7 @@ namespace InstantApp.Views
 
             // Fields
             slFieldsInfo.IsVisible = _e.Fields.Count > 0;
-            lbFieldsInfo.Text = ResX.Format("fieldsUnit", _e.Fields.Count);
+            lbFieldsInfo.Text = _e.Fields.Count.ToString() + ResX.Get("fieldsUnit");
 
             slMatchesInfo.IsVisible = _e.Matches.Count > 0;
             lbMatchesInfo.Text = ResX.Format("matchUnits", _e.Matches.Count);

@@ -90,6 +90,7 @@ namespace InstantApp.Views
         private async void OnDevInfo(object sender, EventArgs e)
         {
             IsPresented = false;
+            await Navigation.PushAsync(new DevInfo());
         }
 
         private async void OnMatchOverview(object sender, EventArgs e)

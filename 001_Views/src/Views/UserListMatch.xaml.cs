@@ -72,6 +72,7 @@ namespace InstantApp.Views
             if (ea.theSelectedTournament != null)
             {
                 Handler.Current.Tournament = ea.theSelectedTournament;
+                Handler.Current.Field = null;
                 Heading.SubHeading = Handler.Current.Tournament?.Name;
                 theList.FilterOnGroup(null);
             }

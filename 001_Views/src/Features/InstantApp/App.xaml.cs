@@ -61,6 +61,7 @@ namespace InstantApp
                 {
                     if (value[i] != null && value[i].StartsWith("iL-", StringComparison.Ordinal))
                     {
+                        var lastEvent = Handler.Current.Event;
                         if (Handler.Current.Event == null || Handler.Current.Event._id != value[i])
                         {
                             // no event or a new event...
@@ -79,6 +80,8 @@ namespace InstantApp
                         }
                         else
                         {
+                            // an unknown id: keep the open event for the way back
+                            Handler.Current.Event = lastEvent;
                             MainPage.Navigation.PushAsync(new ListEvent(), false); ;
                         }
                         break;

@@ -42,6 +42,12 @@ namespace InstantClientLogic.Model
         public List<iLGroup> Groups { get; set; } = new List<iLGroup>();
 
         [JsonIgnore]
+        public TimeSpan __StartTime
+        {
+            get { return StartTime.TimeOfDay; }
+            set { StartTime = new DateTime(StartTime.Year, StartTime.Month, StartTime.Day, value.Hours, value.Minutes, 0); }
+        }
+        [JsonIgnore]
         public string __Type { get { return iLTournemanetType.GetList().Find(x => x._id.Equals(_TypeId)).Name; } }
         [JsonIgnore]
         public int __TeamsCount

@@ -45,6 +45,7 @@ namespace InstantApp.Views
 
         protected override void SetVisibility()
         {
+            HeaderTile.IsModified = IsDataModfied;
             Delete.IsVisible = !HeaderTile.IsCreateMode;
         }
 
