@@ -287,6 +287,9 @@ namespace Device
                 _text.Append(' ', depth * 2).AppendLine(line);
         }
 
+        /// <summary>
+        /// StyleId, else x:Name, else AutomationId (as UI tests find elements on the phone).
+        /// </summary>
         private string NameOf(Element e)
         {
             if (!string.IsNullOrEmpty(e.StyleId))

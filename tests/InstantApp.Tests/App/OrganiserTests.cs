@@ -92,7 +92,7 @@ namespace InstantApp.Tests
             Assert.Contains(ResX.Get("IncorrectLoginMsg"), Phone.Screen);
             Phone.Tap("btnReset");
             Phone.Answer(ResX.Get("Ok"));
-            Assert.Equal(2, Server.Outbox.Count);
+            Assert.True(2 == Server.Outbox.Count, Phone.Screen);
             Assert.Contains("is " + pin, Server.Outbox.Last().Body);
 
             Phone.Tap("btnOK");

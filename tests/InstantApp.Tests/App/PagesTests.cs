@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using InstantClientLogic.Model;
+using Xamarin.Forms;
+using Xunit;
+
+namespace InstantApp.Tests
+{
+    public class PagesTests : AppTest
+    {
+        [Fact]
+        public void EveryPageAndControlOfTheAppLoadsItsXaml()
+        {
+            Fixture.LiveEvent(Server);
+            var id = Handler.Current.Event._id;
+            Phone.Start();
+            Phone.Type("searchBox", id);
+            Assert.True(Phone.WaitFor("Label lblHeading \"Summer Cup\""), Phone.Screen);
+
+            var types = typeof(App).Assembly.GetTypes()
+                .Where(t => !t.IsAbstract && (typeof(Page).IsAssignableFrom(t) || typeof(ContentView).IsAssignableFrom(t)) && t.GetConstructor(Type.EmptyTypes) != null)
+                .Where(t => t != typeof(Views.AdminEditMatch)) // needs its match: opened by the J21 test
+                .ToList();
+            var failed = types.Where(t =>
+            {
+                try { Activator.CreateInstance(t); return false; }
+                catch (Exception) { return true; }
+            }).Select(t => t.Name).ToList();
+
+            Assert.True(types.Count > 30);
+            Assert.Empty(failed);
+        }
+    }
+}
