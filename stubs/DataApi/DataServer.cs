@@ -161,16 +161,15 @@ namespace DataApi
                 body = JsonConvert.SerializeObject(stat);
                 return 200;
             }
-            if (kind == "resetpw")
-            {
-                // a forgotten PIN: no PIN to check, the mail goes to the owner only
-                MailPin(e);
-                return 200;
-            }
-            if (kind == "result")
+            if (kind == "result" || kind == "resetpw")
             {
                 if (!IsAllowed(req, e, null, e.PinResults))
                     return 401;
+                if (kind == "resetpw")
+                {
+                    MailPin(e);
+                    return 200;
+                }
                 var r = JsonConvert.DeserializeObject<iLResult>(input);
                 var match = e.GetMatchWithId(r._MatchId);
                 if (match == null)

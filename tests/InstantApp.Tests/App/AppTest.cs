@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using DataApi;
 using Device;
+using Xamarin.Forms.Internals;
 
 namespace InstantApp.Tests
 {
@@ -19,6 +21,17 @@ namespace InstantApp.Tests
             Directory.CreateDirectory(_folder);
             Server = DataServer.Start("http://127.0.0.1:0");
             Phone = new Phone(Server.Url, _folder);
+        }
+
+        /// <summary>
+        /// Runs the UI until the screen no longer shows text (a notification hides after a few seconds).
+        /// </summary>
+        protected bool Gone(string text)
+        {
+            var clock = Stopwatch.StartNew();
+            while (Phone.Screen.Contains(text) && clock.ElapsedMilliseconds < 10000)
+                DeviceHost.RunUntilIdle(50, 500);
+            return !Phone.Screen.Contains(text);
         }
 
         public void Dispose()

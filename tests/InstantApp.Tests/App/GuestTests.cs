@@ -23,6 +23,7 @@ namespace InstantApp.Tests
         public void StandingsFollowToggleSwitchAndRefresh()
         {
             Fixture.LiveEvent(Server);
+            // Hens beat Eels in the first semi final: Eels is third, the others are still in the cup
             Post(6, 1, 2, "DONE", "");
             Open();
             Phone.Tap("Teams");
@@ -155,14 +156,6 @@ namespace InstantApp.Tests
                 at = screen.IndexOf(t, at, StringComparison.Ordinal);
                 Assert.True(at >= 0, t + " not in order on\n" + screen);
             }
-        }
-
-        private bool Gone(string text)
-        {
-            var clock = Stopwatch.StartNew();
-            while (Phone.Screen.Contains(text) && clock.ElapsedMilliseconds < 10000)
-                DeviceHost.RunUntilIdle(50, 500);
-            return !Phone.Screen.Contains(text);
         }
     }
 }

@@ -5,6 +5,7 @@ using InstantApp.Views;
 using InstantApp.Views.Converter;
 using InstantClientLogic.Helpers;
 using InstantClientLogic.Model;
+using InstantClientLogic.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
@@ -47,7 +48,7 @@ namespace InstantApp.Tests
             Phone.Toggle("switchPublic");
             Phone.Tap("Create");
 
-            Assert.IsType<AdminLogin>(Phone.Page);
+            Assert.True(Phone.WaitFor("== AdminLogin"), Phone.Screen);
             var e = Handler.Current.Event;
             Assert.Equal("new@example.com", Server.Outbox.Last().To);
             Assert.Equal(new DateTime(2031, 1, 10, 10, 30, 0), e.StartDate);
@@ -88,7 +89,18 @@ namespace InstantApp.Tests
         public void SendPinMailsAgainAndTheThirdWrongPinCloses()
         {
             var pin = Fixture.NewEvent(Server);
-            Login("1");
+            var reportingPin = Handler.Current.Event.__ReportingPIN;
+            OpenMenu();
+            Phone.Tap("Unlock Reporting"); // the PIN reset goes as the phone's reporter
+            Phone.Type("txtName", "Rep");
+            Phone.Type("txtPin", reportingPin);
+            Phone.Tap("btnOK");
+            Assert.True(Gone(ResX.Get("ReportingEnabledTitle")));
+            Phone.Tap("imgLeft");
+            Phone.Tap("Administrator Menu");
+            Phone.Type("login", Fixture.Email);
+            Phone.Type("txtPin", "1");
+            Phone.Tap("btnOK");
             Assert.Contains(ResX.Get("IncorrectLoginMsg"), Phone.Screen);
             Phone.Tap("btnReset");
             Phone.Answer(ResX.Get("Ok"));
@@ -151,8 +163,7 @@ namespace InstantApp.Tests
             Assert.Contains(ResX.Get("ResultsWillBeDeletedWrn"), Phone.Screen);
             Phone.Answer(ResX.Get("Ok"));
 
-            Assert.IsType<AdminHome>(Phone.Page);
-            Assert.Contains("Autumn Cup", Phone.Screen);
+            Assert.True(Phone.WaitFor("lbTitle \"Autumn Cup\""), Phone.Screen);
             var e = Handler.Current.Event;
             Assert.Equal("PLAN", e.Status);
             Assert.Empty(e.Results);
@@ -170,15 +181,15 @@ namespace InstantApp.Tests
             Phone.Type("txtName", "Other");
             Phone.Slide("theSlider", 2);
             Phone.Tap("Cancel");
-            Assert.Contains("Summer Cup", Phone.Screen);
+            Assert.True(Phone.WaitFor("lbTitle \"Summer Cup\""), Phone.Screen);
             Assert.Equal("PLAN", Handler.Current.Event.Status);
 
             Phone.Tap("lbTitle");
             Phone.Tap("Delete");
             Phone.Answer(ResX.Get("Ok"));
-            Assert.IsType<ListEvent>(Phone.Page);
+            Assert.True(Phone.WaitFor("== ListEvent"), Phone.Screen);
             Assert.Null(Handler.Current.Event);
-            Assert.Empty(Handler.Current.EventsShort);
+            Assert.Empty(Task.Run(EventServices.GetShortEvents).Result);
         }
 
         [Fact]
@@ -192,8 +203,8 @@ namespace InstantApp.Tests
             Phone.Type("txtName", "Other");
             Phone.Tap("Save");
 
+            Assert.True(Phone.WaitFor(ResX.Get("NotAllowedWrn")), Phone.Screen);
             Assert.IsType<AdminEditEvent>(Phone.Page);
-            Assert.True(Phone.Screen.Contains(ResX.Get("NotAllowedWrn")), Phone.Screen);
         }
     }
 }

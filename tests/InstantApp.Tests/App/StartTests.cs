@@ -18,6 +18,8 @@ namespace InstantApp.Tests
 
             Assert.True(Phone.WaitFor("== ListEvent"), Phone.Screen);
             Assert.IsType<ListEvent>(Phone.Page);
+            Phone.Tap("add.png");
+            Assert.IsType<AdminEditEvent>(Phone.Page);
         }
 
         [Theory]
