@@ -1,5 +1,5 @@
 // Stands in for Acr.UserDialogs, written from InstantApp's callers: the loading HUD is shown by the phone
-// (DeviceHost.Hud holds its title until the returned dialog is hidden or disposed).
+// (DeviceHost.Hud holds its title until the returned dialog is hidden).
 using System;
 using Xamarin.Forms.Internals;
 
@@ -7,17 +7,11 @@ namespace Acr.UserDialogs
 {
     public enum MaskType
     {
-        None,
-        Clear,
-        Black,
-        Gradient
+        Black
     }
 
-    public partial interface IProgressDialog : IDisposable
+    public partial interface IProgressDialog
     {
-        string Title { get; set; }
-        bool IsShowing { get; }
-        void Show();
         void Hide();
     }
 
@@ -29,7 +23,7 @@ namespace Acr.UserDialogs
 
     public static partial class UserDialogs
     {
-        public static IUserDialogs Instance { get; set; } = new HudDialogs();
+        public static IUserDialogs Instance { get; } = new HudDialogs();
     }
 
     internal partial class HudDialogs : IUserDialogs
@@ -41,34 +35,16 @@ namespace Acr.UserDialogs
 
         public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
         {
-            var dialog = new Progress { Title = title ?? "Loading" };
             if (show)
-                dialog.Show();
-            return dialog;
+                DeviceHost.Hud = title ?? "Loading";
+            return new Progress();
         }
 
         private partial class Progress : IProgressDialog
         {
-            public string Title { get; set; }
-
-            public bool IsShowing
-            {
-                get { return DeviceHost.Hud != null; }
-            }
-
-            public void Show()
-            {
-                DeviceHost.Hud = Title;
-            }
-
             public void Hide()
             {
                 DeviceHost.Hud = null;
-            }
-
-            public void Dispose()
-            {
-                Hide();
             }
         }
     }

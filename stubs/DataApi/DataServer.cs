@@ -100,7 +100,7 @@ namespace DataApi
                 Console.WriteLine(ex);
                 status = 500;
             }
-            var bytes = Encoding.UTF8.GetBytes(status == 205 ? "" : body ?? "");
+            var bytes = Encoding.UTF8.GetBytes(body ?? "");
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = "application/json";
             ctx.Response.ContentLength64 = bytes.Length;

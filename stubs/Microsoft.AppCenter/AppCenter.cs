@@ -1,7 +1,6 @@
 // Stands in for Microsoft.AppCenter (with Analytics and Crashes), written from InstantApp's callers:
 // starting it and tracking events do nothing, no analytics or crash reports leave this machine.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.AppCenter
 {
@@ -17,9 +16,6 @@ namespace Microsoft.AppCenter.Analytics
 {
     public partial class Analytics
     {
-        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
-        {
-        }
     }
 }
 

@@ -18,7 +18,6 @@ namespace Xamarin.Essentials
         }
 
         public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
 
         public override string ToString()
         {
@@ -60,17 +59,15 @@ namespace Xamarin.Essentials
     public partial class ShareTextRequest
     {
         public string Title { get; set; }
-        public string Subject { get; set; }
         public string Text { get; set; }
-        public string Uri { get; set; }
     }
 
     public static partial class Share
     {
-        /// <summary>The phone's share sheet: title, text and uri go to DeviceHost.Shared.</summary>
+        /// <summary>The phone's share sheet: title and text go to DeviceHost.Shared.</summary>
         public static Task RequestAsync(ShareTextRequest request)
         {
-            var text = string.Join("\n", new[] { request.Title, request.Text, request.Uri }.Where(s => !string.IsNullOrEmpty(s)));
+            var text = string.Join("\n", new[] { request.Title, request.Text }.Where(s => !string.IsNullOrEmpty(s)));
             lock (DeviceHost.Shared)
                 DeviceHost.Shared.Add(text);
             return Task.CompletedTask;

@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms' Application, written from InstantApp's callers: Current, MainPage, Resources,
 // Properties kept as JSON in a folder a setting names (so they survive a restart), app links and the
-// start / sleep / resume / app-link-request calls the phone makes.
+// start / app-link-request calls the phone makes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -15,7 +15,6 @@ namespace Xamarin.Forms
         Uri AppLinkUri { get; set; }
         string Description { get; set; }
         bool IsLinkActive { get; set; }
-        IDictionary<string, string> KeyValues { get; }
         ImageSource Thumbnail { get; set; }
         string Title { get; set; }
     }
@@ -25,7 +24,6 @@ namespace Xamarin.Forms
         public Uri AppLinkUri { get; set; }
         public string Description { get; set; }
         public bool IsLinkActive { get; set; }
-        public IDictionary<string, string> KeyValues { get; } = new Dictionary<string, string>();
         public ImageSource Thumbnail { get; set; }
         public string Title { get; set; }
 
@@ -38,8 +36,6 @@ namespace Xamarin.Forms
     public partial interface IAppLinks
     {
         void RegisterLink(IAppLinkEntry appLink);
-        void DeregisterLink(IAppLinkEntry appLink);
-        void DeregisterLink(Uri appLinkUri);
     }
 
     /// <summary>The links the app offers to the phone's search (kept in a list; registering again updates).</summary>
@@ -49,18 +45,8 @@ namespace Xamarin.Forms
 
         public void RegisterLink(IAppLinkEntry appLink)
         {
-            DeregisterLink(appLink.AppLinkUri);
+            Links.RemoveAll(l => l.AppLinkUri == appLink.AppLinkUri);
             Links.Add(appLink);
-        }
-
-        public void DeregisterLink(IAppLinkEntry appLink)
-        {
-            Links.Remove(appLink);
-        }
-
-        public void DeregisterLink(Uri appLinkUri)
-        {
-            Links.RemoveAll(l => l.AppLinkUri == appLinkUri);
         }
     }
 
@@ -174,16 +160,6 @@ namespace Xamarin.Forms
         public void SendStart()
         {
             OnStart();
-        }
-
-        public void SendSleep()
-        {
-            OnSleep();
-        }
-
-        public void SendResume()
-        {
-            OnResume();
         }
 
         public void SendOnAppLinkRequestReceived(Uri uri)

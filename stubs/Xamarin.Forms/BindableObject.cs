@@ -31,7 +31,6 @@ namespace Xamarin.Forms
         public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
-        public bool IsAttached { get; private set; }
 
         internal ValidateValueDelegate _validate;
         internal BindingPropertyChangedDelegate _changed;
@@ -66,10 +65,8 @@ namespace Xamarin.Forms
             BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
         {
-            var property = Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
+            return Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
                 propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
-            property.IsAttached = true;
-            return property;
         }
 
         public override string ToString()

@@ -21,19 +21,14 @@ namespace Xamarin.Forms
     public enum LineBreakMode
     {
         NoWrap,
-        WordWrap,
-        CharacterWrap,
-        HeadTruncation,
-        TailTruncation,
-        MiddleTruncation
+        WordWrap
     }
 
     [Flags]
     public enum FontAttributes
     {
         None = 0,
-        Bold = 1,
-        Italic = 2
+        Bold = 1
     }
 
     [ContentProperty("Text")]
@@ -48,10 +43,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(Label), FontAttributes.None);
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create("FontFamily", typeof(string), typeof(Label), null);
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create("HorizontalTextAlignment", typeof(TextAlignment), typeof(Label), TextAlignment.Start);
-        public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create("VerticalTextAlignment", typeof(TextAlignment), typeof(Label), TextAlignment.Start);
         public static readonly BindableProperty LineBreakModeProperty = BindableProperty.Create("LineBreakMode", typeof(LineBreakMode), typeof(Label), LineBreakMode.WordWrap);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create("Padding", typeof(Thickness), typeof(Label), default(Thickness));
-        public static readonly BindableProperty MaxLinesProperty = BindableProperty.Create("MaxLines", typeof(int), typeof(Label), -1);
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public FormattedString FormattedText { get { return (FormattedString)GetValue(FormattedTextProperty); } set { SetValue(FormattedTextProperty, value); } }
@@ -61,10 +54,8 @@ namespace Xamarin.Forms
         public FontAttributes FontAttributes { get { return (FontAttributes)GetValue(FontAttributesProperty); } set { SetValue(FontAttributesProperty, value); } }
         public string FontFamily { get { return (string)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
         public TextAlignment HorizontalTextAlignment { get { return (TextAlignment)GetValue(HorizontalTextAlignmentProperty); } set { SetValue(HorizontalTextAlignmentProperty, value); } }
-        public TextAlignment VerticalTextAlignment { get { return (TextAlignment)GetValue(VerticalTextAlignmentProperty); } set { SetValue(VerticalTextAlignmentProperty, value); } }
         public LineBreakMode LineBreakMode { get { return (LineBreakMode)GetValue(LineBreakModeProperty); } set { SetValue(LineBreakModeProperty, value); } }
         public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
-        public int MaxLines { get { return (int)GetValue(MaxLinesProperty); } set { SetValue(MaxLinesProperty, value); } }
 
         private void OnFormattedTextChanged(FormattedString oldText, FormattedString newText)
         {
@@ -124,8 +115,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create("CornerRadius", typeof(int), typeof(Button), -1);
         public static readonly BindableProperty BorderRadiusProperty = CornerRadiusProperty;
         public static readonly BindableProperty ImageSourceProperty = BindableProperty.Create("ImageSource", typeof(ImageSource), typeof(Button), null);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(Button), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(Button), null);
 
         public event EventHandler Clicked;
 
@@ -140,14 +129,10 @@ namespace Xamarin.Forms
         public int CornerRadius { get { return (int)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }
         public int BorderRadius { get { return CornerRadius; } set { CornerRadius = value; } }
         public ImageSource ImageSource { get { return (ImageSource)GetValue(ImageSourceProperty); } set { SetValue(ImageSourceProperty, value); } }
-        public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
 
         /// <summary>The user tapped the button.</summary>
         public void SendClicked()
         {
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
             Clicked?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -175,29 +160,23 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(InputView), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create("Placeholder", typeof(string), typeof(InputView), null);
-        public static readonly BindableProperty PlaceholderColorProperty = BindableProperty.Create("PlaceholderColor", typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(InputView), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(InputView), -1d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(InputView), FontAttributes.None);
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create("FontFamily", typeof(string), typeof(InputView), null);
         public static readonly BindableProperty KeyboardProperty = BindableProperty.Create("Keyboard", typeof(Keyboard), typeof(InputView), Keyboard.Default);
-        public static readonly BindableProperty MaxLengthProperty = BindableProperty.Create("MaxLength", typeof(int), typeof(InputView), int.MaxValue);
-        public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create("IsReadOnly", typeof(bool), typeof(InputView), false);
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler Completed;
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
         public string Placeholder { get { return (string)GetValue(PlaceholderProperty); } set { SetValue(PlaceholderProperty, value); } }
-        public Color PlaceholderColor { get { return (Color)GetValue(PlaceholderColorProperty); } set { SetValue(PlaceholderColorProperty, value); } }
         public Color TextColor { get { return (Color)GetValue(TextColorProperty); } set { SetValue(TextColorProperty, value); } }
         [TypeConverter(typeof(FontSizeConverter))]
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
         public FontAttributes FontAttributes { get { return (FontAttributes)GetValue(FontAttributesProperty); } set { SetValue(FontAttributesProperty, value); } }
         public string FontFamily { get { return (string)GetValue(FontFamilyProperty); } set { SetValue(FontFamilyProperty, value); } }
         public Keyboard Keyboard { get { return (Keyboard)GetValue(KeyboardProperty); } set { SetValue(KeyboardProperty, value); } }
-        public int MaxLength { get { return (int)GetValue(MaxLengthProperty); } set { SetValue(MaxLengthProperty, value); } }
-        public bool IsReadOnly { get { return (bool)GetValue(IsReadOnlyProperty); } set { SetValue(IsReadOnlyProperty, value); } }
 
         /// <summary>The user pressed Enter (the return key).</summary>
         public void SendCompleted()
@@ -235,12 +214,10 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsToggledProperty = BindableProperty.Create("IsToggled", typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BindableProperty.Create("OnColor", typeof(Color), typeof(Switch), Color.Default);
 
         public event EventHandler<ToggledEventArgs> Toggled;
 
         public bool IsToggled { get { return (bool)GetValue(IsToggledProperty); } set { SetValue(IsToggledProperty, value); } }
-        public Color OnColor { get { return (Color)GetValue(OnColorProperty); } set { SetValue(OnColorProperty, value); } }
     }
 
     public partial class ValueChangedEventArgs : EventArgs
@@ -264,18 +241,12 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ValueProperty = BindableProperty.Create("Value", typeof(double), typeof(Slider), 0d, BindingMode.TwoWay,
             coerceValue: (b, v) => Math.Min(((Slider)b).Maximum, Math.Max(((Slider)b).Minimum, (double)v)),
             propertyChanged: (b, o, n) => ((Slider)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));
-        public static readonly BindableProperty MinimumTrackColorProperty = BindableProperty.Create("MinimumTrackColor", typeof(Color), typeof(Slider), Color.Default);
-        public static readonly BindableProperty MaximumTrackColorProperty = BindableProperty.Create("MaximumTrackColor", typeof(Color), typeof(Slider), Color.Default);
-        public static readonly BindableProperty ThumbColorProperty = BindableProperty.Create("ThumbColor", typeof(Color), typeof(Slider), Color.Default);
 
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
         public double Minimum { get { return (double)GetValue(MinimumProperty); } set { SetValue(MinimumProperty, value); } }
         public double Maximum { get { return (double)GetValue(MaximumProperty); } set { SetValue(MaximumProperty, value); } }
         public double Value { get { return (double)GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
-        public Color MinimumTrackColor { get { return (Color)GetValue(MinimumTrackColorProperty); } set { SetValue(MinimumTrackColorProperty, value); } }
-        public Color MaximumTrackColor { get { return (Color)GetValue(MaximumTrackColorProperty); } set { SetValue(MaximumTrackColorProperty, value); } }
-        public Color ThumbColor { get { return (Color)GetValue(ThumbColorProperty); } set { SetValue(ThumbColorProperty, value); } }
 
         private void Clamp()
         {
@@ -289,7 +260,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty MinimumProperty = BindableProperty.Create("Minimum", typeof(double), typeof(Stepper), 0d);
         public static readonly BindableProperty MaximumProperty = BindableProperty.Create("Maximum", typeof(double), typeof(Stepper), 100d);
-        public static readonly BindableProperty IncrementProperty = BindableProperty.Create("Increment", typeof(double), typeof(Stepper), 1d);
         public static readonly BindableProperty ValueProperty = BindableProperty.Create("Value", typeof(double), typeof(Stepper), 0d, BindingMode.TwoWay,
             coerceValue: (b, v) => Math.Min(((Stepper)b).Maximum, Math.Max(((Stepper)b).Minimum, (double)v)),
             propertyChanged: (b, o, n) => ((Stepper)b).ValueChanged?.Invoke(b, new ValueChangedEventArgs((double)o, (double)n)));
@@ -298,39 +268,19 @@ namespace Xamarin.Forms
 
         public double Minimum { get { return (double)GetValue(MinimumProperty); } set { SetValue(MinimumProperty, value); } }
         public double Maximum { get { return (double)GetValue(MaximumProperty); } set { SetValue(MaximumProperty, value); } }
-        public double Increment { get { return (double)GetValue(IncrementProperty); } set { SetValue(IncrementProperty, value); } }
         public double Value { get { return (double)GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
-    }
-
-    public partial class DateChangedEventArgs : EventArgs
-    {
-        public DateChangedEventArgs(DateTime oldDate, DateTime newDate)
-        {
-            OldDate = oldDate;
-            NewDate = newDate;
-        }
-
-        public DateTime OldDate { get; private set; }
-        public DateTime NewDate { get; private set; }
     }
 
     public partial class DatePicker : View
     {
         public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
             coerceValue: (b, v) => ((DateTime)v).Date, defaultValueCreator: b => DateTime.Today);
         public static readonly BindableProperty FormatProperty = BindableProperty.Create("Format", typeof(string), typeof(DatePicker), "d");
-        public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create("MinimumDate", typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1));
-        public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create("MaximumDate", typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31));
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(DatePicker), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(DatePicker), -1d);
 
-        public event EventHandler<DateChangedEventArgs> DateSelected;
-
         public DateTime Date { get { return (DateTime)GetValue(DateProperty); } set { SetValue(DateProperty, value); } }
         public string Format { get { return (string)GetValue(FormatProperty); } set { SetValue(FormatProperty, value); } }
-        public DateTime MinimumDate { get { return (DateTime)GetValue(MinimumDateProperty); } set { SetValue(MinimumDateProperty, value); } }
-        public DateTime MaximumDate { get { return (DateTime)GetValue(MaximumDateProperty); } set { SetValue(MaximumDateProperty, value); } }
         public Color TextColor { get { return (Color)GetValue(TextColorProperty); } set { SetValue(TextColorProperty, value); } }
         [TypeConverter(typeof(FontSizeConverter))]
         public double FontSize { get { return (double)GetValue(FontSizeProperty); } set { SetValue(FontSizeProperty, value); } }
@@ -360,8 +310,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create("SelectedItem", typeof(object), typeof(Picker), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Picker)b).OnSelectedItemChanged(n));
 
-        public event EventHandler SelectedIndexChanged;
-
         public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
         public Color TextColor { get { return (Color)GetValue(TextColorProperty); } set { SetValue(TextColorProperty, value); } }
         public IList ItemsSource { get { return (IList)GetValue(ItemsSourceProperty); } set { SetValue(ItemsSourceProperty, value); } }
@@ -379,7 +327,6 @@ namespace Xamarin.Forms
             var index = SelectedIndex;
             var choices = Choices;
             SetValueCore(SelectedItemProperty, index >= 0 && index < choices.Count ? choices[index] : null, true, false);
-            SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private void OnSelectedItemChanged(object item)
@@ -388,20 +335,11 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum Aspect
-    {
-        AspectFit,
-        AspectFill,
-        Fill
-    }
-
     public partial class Image : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create("Source", typeof(ImageSource), typeof(Image), null);
-        public static readonly BindableProperty AspectProperty = BindableProperty.Create("Aspect", typeof(Aspect), typeof(Image), Aspect.AspectFit);
 
         public ImageSource Source { get { return (ImageSource)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
-        public Aspect Aspect { get { return (Aspect)GetValue(AspectProperty); } set { SetValue(AspectProperty, value); } }
     }
 
     [TypeConverter(typeof(ImageSourceConverter))]
@@ -470,34 +408,14 @@ namespace Xamarin.Forms
     {
     }
 
-    public partial class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public object Parameter { get; private set; }
-    }
-
     public sealed partial class TapGestureRecognizer : GestureRecognizer
     {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create("NumberOfTapsRequired", typeof(int), typeof(TapGestureRecognizer), 1);
-
         public event EventHandler Tapped;
-
-        public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
-        public int NumberOfTapsRequired { get { return (int)GetValue(NumberOfTapsRequiredProperty); } set { SetValue(NumberOfTapsRequiredProperty, value); } }
 
         /// <summary>The user tapped the view this recognizer is on.</summary>
         public void SendTapped(View sender)
         {
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+            Tapped?.Invoke(sender, EventArgs.Empty);
         }
     }
 
@@ -510,72 +428,42 @@ namespace Xamarin.Forms
         Down = 8
     }
 
-    public partial class SwipedEventArgs : EventArgs
-    {
-        public SwipedEventArgs(object parameter, SwipeDirection direction)
-        {
-            Parameter = parameter;
-            Direction = direction;
-        }
-
-        public object Parameter { get; private set; }
-        public SwipeDirection Direction { get; private set; }
-    }
-
     public partial class SwipeGestureRecognizer : GestureRecognizer
     {
         public static readonly BindableProperty DirectionProperty = BindableProperty.Create("Direction", typeof(SwipeDirection), typeof(SwipeGestureRecognizer), default(SwipeDirection));
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(SwipeGestureRecognizer), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(SwipeGestureRecognizer), null);
 
-        public event EventHandler<SwipedEventArgs> Swiped;
+        public event EventHandler Swiped;
 
         public SwipeDirection Direction { get { return (SwipeDirection)GetValue(DirectionProperty); } set { SetValue(DirectionProperty, value); } }
-        public ICommand Command { get { return (ICommand)GetValue(CommandProperty); } set { SetValue(CommandProperty, value); } }
-        public object CommandParameter { get { return GetValue(CommandParameterProperty); } set { SetValue(CommandParameterProperty, value); } }
 
         /// <summary>The user swiped over the view this recognizer is on; only a swipe in its Direction counts.</summary>
         public void SendSwiped(View sender, SwipeDirection direction)
         {
             if ((direction & Direction) == 0)
                 return;
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
-            Swiped?.Invoke(sender, new SwipedEventArgs(CommandParameter, direction));
+            Swiped?.Invoke(sender, EventArgs.Empty);
         }
     }
 
     public partial class Command : ICommand
     {
-        private readonly Action<object> _execute;
-        private readonly Func<object, bool> _canExecute;
+        private readonly Action _execute;
 
-        public Command(Action<object> execute, Func<object, bool> canExecute = null)
+        public Command(Action execute)
         {
             _execute = execute;
-            _canExecute = canExecute;
         }
 
-        public Command(Action execute, Func<bool> canExecute = null)
-            : this(o => execute(), canExecute == null ? (Func<object, bool>)null : o => canExecute())
-        {
-        }
-
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         public bool CanExecute(object parameter)
         {
-            return _canExecute == null || _canExecute(parameter);
+            return true;
         }
 
         public void Execute(object parameter)
         {
-            _execute(parameter);
-        }
-
-        public void ChangeCanExecute()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            _execute();
         }
     }
 }

@@ -10,67 +10,20 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public enum TargetIdiom
-    {
-        Unsupported,
-        Phone,
-        Tablet,
-        Desktop,
-        TV,
-        Watch
-    }
-
     public static partial class Device
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
 
-        private static readonly List<Timer> _timers = new List<Timer>();
-
         public static string RuntimePlatform
         {
             get { return Android; }
         }
 
-        public static TargetIdiom Idiom
-        {
-            get { return TargetIdiom.Phone; }
-        }
-
-        public static bool IsInvokeRequired
-        {
-            get { return DeviceHost.HasUiThread && !DeviceHost.IsUiThread; }
-        }
-
         public static void BeginInvokeOnMainThread(Action action)
         {
             DeviceHost.Post(action);
-        }
-
-        /// <summary>Calls back on the UI thread every interval for as long as the callback returns true.</summary>
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            var busy = 0;
-            timer = new Timer(_ =>
-            {
-                if (Interlocked.Exchange(ref busy, 1) == 1)
-                    return;
-                DeviceHost.Post(() =>
-                {
-                    if (callback())
-                        Interlocked.Exchange(ref busy, 0);
-                    else
-                    {
-                        timer.Dispose();
-                        lock (_timers)
-                            _timers.Remove(timer);
-                    }
-                });
-            }, null, interval, interval);
-            lock (_timers)
-                _timers.Add(timer);
         }
 
         /// <summary>Font sizes of the named sizes as an Android phone shows them.</summary>
@@ -82,17 +35,8 @@ namespace Xamarin.Forms
                 case NamedSize.Small: return 14;
                 case NamedSize.Medium: return 17;
                 case NamedSize.Large: return 22;
-                case NamedSize.Caption: return 12;
-                case NamedSize.Title: return 24;
-                case NamedSize.Subtitle: return 16;
-                case NamedSize.Header: return 14;
                 default: return 14;
             }
-        }
-
-        public static double GetNamedSize(NamedSize size, Element targetElement)
-        {
-            return GetNamedSize(size, targetElement?.GetType());
         }
     }
 
@@ -112,7 +56,6 @@ namespace Xamarin.Forms
         public T Default { get; set; }
         public T Android { get; set; }
         public T iOS { get; set; }
-        public T WinPhone { get; set; }
 
         public T Value
         {
@@ -136,9 +79,6 @@ namespace Xamarin.Forms
     {
         public T Phone { get; set; }
         public T Tablet { get; set; }
-        public T Desktop { get; set; }
-        public T TV { get; set; }
-        public T Watch { get; set; }
         public T Default { get; set; }
 
         public T Value
@@ -154,31 +94,17 @@ namespace Xamarin.Forms
 
     public partial interface IAnimatable
     {
-        void BatchBegin();
-        void BatchCommit();
     }
 
+    /// <summary>Animations finish at once here, so an easing is only its name.</summary>
     public partial class Easing
     {
-        private readonly Func<double, double> _function;
-
-        public Easing(Func<double, double> easingFunc)
+        private Easing()
         {
-            _function = easingFunc;
         }
 
-        public double Ease(double v)
-        {
-            return _function(v);
-        }
-
-        public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinIn = new Easing(x => 1 - Math.Cos(x * Math.PI / 2));
-        public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI / 2));
-        public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2 + 0.5);
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
-        public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1, 3) + 1);
-        public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2, 3) / 2 : (Math.Pow((x - 1) * 2, 3) + 2) / 2);
+        public static readonly Easing CubicOut = new Easing();
+        public static readonly Easing CubicInOut = new Easing();
     }
 
     /// <summary>
@@ -188,21 +114,17 @@ namespace Xamarin.Forms
     public partial class Animation
     {
         private readonly Action<double> _callback;
-        private readonly double _start;
         private readonly double _end;
-        private readonly Action _finished;
         private readonly List<Tuple<double, double, Animation>> _children = new List<Tuple<double, double, Animation>>();
 
         public Animation()
         {
         }
 
-        public Animation(Action<double> callback, double start = 0, double end = 1, Easing easing = null, Action finished = null)
+        public Animation(Action<double> callback, double start = 0, double end = 1, Easing easing = null)
         {
             _callback = callback;
-            _start = start;
             _end = end;
-            _finished = finished;
         }
 
         public Animation Add(double beginAt, double finishAt, Animation animation)
@@ -211,19 +133,13 @@ namespace Xamarin.Forms
             return this;
         }
 
-        public Animation WithConcurrent(Animation animation, double beginAt = 0, double finishAt = 1)
-        {
-            return Add(beginAt, finishAt, animation);
-        }
-
         private void RunToEnd()
         {
             _callback?.Invoke(_end);
-            _finished?.Invoke();
         }
 
         public void Commit(IAnimatable owner, string name, uint rate = 16, uint length = 250, Easing easing = null,
-            Action<double, bool> finished = null, Func<bool> repeat = null)
+            Action<double, bool> finished = null)
         {
             var early = _children.Where(c => c.Item1 < 0.5).ToList();
             var late = _children.Where(c => c.Item1 >= 0.5).ToList();
@@ -257,12 +173,6 @@ namespace Xamarin.Forms
             return Task.FromResult(false);
         }
 
-        public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null)
-        {
-            view.Opacity = opacity;
-            return Done();
-        }
-
         public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
         {
             view.Scale = scale;
@@ -274,22 +184,6 @@ namespace Xamarin.Forms
             view.TranslationX = x;
             view.TranslationY = y;
             return Done();
-        }
-
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        {
-            view.Rotation = rotation;
-            return Done();
-        }
-
-        public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
-        {
-            view.Bounds = bounds;
-            return Done();
-        }
-
-        public static void CancelAnimations(VisualElement view)
-        {
         }
     }
 }

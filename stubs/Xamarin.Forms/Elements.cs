@@ -10,27 +10,13 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public partial class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element)
-        {
-            Element = element;
-        }
-
-        public Element Element { get; private set; }
-    }
-
     public abstract partial class Element : BindableObject
     {
         private Element _parent;
         internal readonly List<Element> _logicalChildren = new List<Element>();
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-
         public string StyleId { get; set; }
         public string AutomationId { get; set; }
-        public string ClassId { get; set; }
 
         public Element Parent
         {
@@ -47,12 +33,6 @@ namespace Xamarin.Forms
             }
         }
 
-        /// <summary>The elements directly below this one (content, children, cells, spans ...).</summary>
-        public IReadOnlyList<Element> LogicalChildren
-        {
-            get { return _logicalChildren; }
-        }
-
         protected virtual void OnParentSet()
         {
         }
@@ -60,14 +40,12 @@ namespace Xamarin.Forms
         protected virtual void OnChildAdded(Element child)
         {
             child.Parent = this;
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnChildRemoved(Element child)
         {
             if (child.Parent == this)
                 child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         internal void AddLogicalChild(Element child)
@@ -126,14 +104,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public static partial class NameScopeExtensions
-    {
-        public static T FindByName<T>(this Element element, string name)
-        {
-            return (T)element.FindByName(name);
-        }
-    }
-
     public partial class FocusEventArgs : EventArgs
     {
         public FocusEventArgs(VisualElement visualElement, bool isFocused)
@@ -159,8 +129,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create("TranslationX", typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create("TranslationY", typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create("Scale", typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create("Rotation", typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create("InputTransparent", typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create("IsFocused", typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create("Style", typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((VisualElement)b).OnStyleChanged((Style)o, (Style)n));
@@ -168,7 +136,6 @@ namespace Xamarin.Forms
         private ResourceDictionary _resources;
         private Style _implicitStyle;
         private ObservableCollection<TriggerBase> _triggers;
-        private ObservableCollection<Behavior> _behaviors;
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
@@ -184,13 +151,11 @@ namespace Xamarin.Forms
         public double TranslationX { get { return (double)GetValue(TranslationXProperty); } set { SetValue(TranslationXProperty, value); } }
         public double TranslationY { get { return (double)GetValue(TranslationYProperty); } set { SetValue(TranslationYProperty, value); } }
         public double Scale { get { return (double)GetValue(ScaleProperty); } set { SetValue(ScaleProperty, value); } }
-        public double Rotation { get { return (double)GetValue(RotationProperty); } set { SetValue(RotationProperty, value); } }
-        public bool InputTransparent { get { return (bool)GetValue(InputTransparentProperty); } set { SetValue(InputTransparentProperty, value); } }
         public bool IsFocused { get { return (bool)GetValue(IsFocusedProperty); } }
         public Style Style { get { return (Style)GetValue(StyleProperty); } set { SetValue(StyleProperty, value); } }
 
-        /// <summary>Bounds as last laid out (no layout runs here: set by LayoutTo only).</summary>
-        public Rectangle Bounds { get; internal set; } = new Rectangle(0, 0, -1, -1);
+        /// <summary>Bounds as last laid out (no layout runs here).</summary>
+        public Rectangle Bounds { get; } = new Rectangle(0, 0, -1, -1);
         public double X { get { return Bounds.X; } }
         public double Y { get { return Bounds.Y; } }
         public double Width { get { return Bounds.Width; } }
@@ -217,19 +182,6 @@ namespace Xamarin.Forms
                     _triggers.CollectionChanged += (s, e) => Attach(e, (TriggerBase t) => t.AttachTo(this), (TriggerBase t) => t.DetachFrom(this));
                 }
                 return _triggers;
-            }
-        }
-
-        public IList<Behavior> Behaviors
-        {
-            get
-            {
-                if (_behaviors == null)
-                {
-                    _behaviors = new ObservableCollection<Behavior>();
-                    _behaviors.CollectionChanged += (s, e) => Attach(e, (Behavior b) => b.AttachTo(this), (Behavior b) => b.DetachFrom(this));
-                }
-                return _behaviors;
             }
         }
 
@@ -264,14 +216,6 @@ namespace Xamarin.Forms
                 return;
             SetValueCore(IsFocusedProperty, false, false, false);
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
-        }
-
-        public void BatchBegin()
-        {
-        }
-
-        public void BatchCommit()
-        {
         }
 
         /// <summary>Applies the implicit style (a Style without key for this type) found up the tree, unless a Style is set.</summary>
@@ -337,7 +281,6 @@ namespace Xamarin.Forms.Internals
     {
         object FindByName(string name);
         void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     public partial class NameScope : INameScope
@@ -357,11 +300,6 @@ namespace Xamarin.Forms.Internals
             if (_names.ContainsKey(name))
                 throw new ArgumentException("An element with the name \"" + name + "\" already exists in this NameScope");
             _names[name] = scopedElement;
-        }
-
-        public void UnregisterName(string name)
-        {
-            _names.Remove(name);
         }
 
         public static INameScope GetNameScope(BindableObject bindable)

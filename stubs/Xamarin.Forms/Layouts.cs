@@ -50,16 +50,11 @@ namespace Xamarin.Forms
     public abstract partial class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create("Padding", typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create("IsClippedToBounds", typeof(bool), typeof(Layout), false);
 
         public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
-        public bool IsClippedToBounds { get { return (bool)GetValue(IsClippedToBoundsProperty); } set { SetValue(IsClippedToBoundsProperty, value); } }
-
-        public event EventHandler LayoutChanged;
 
         public void ForceLayout()
         {
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Sets a single child as content (ContentView, ScrollView, ContentPresenter).</summary>
@@ -134,7 +129,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
-        public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create("RowSpacing", typeof(double), typeof(Grid), 6d);
         public static readonly BindableProperty ColumnSpacingProperty = BindableProperty.Create("ColumnSpacing", typeof(double), typeof(Grid), 6d);
         public static readonly BindableProperty RowDefinitionsProperty = BindableProperty.Create("RowDefinitions", typeof(RowDefinitionCollection), typeof(Grid), null,
             defaultValueCreator: b => new RowDefinitionCollection());
@@ -145,8 +139,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
-            void AddVertical(View view);
         }
 
         private sealed partial class GridChildren : ElementCollection<View>, IGridList<View>
@@ -168,16 +160,6 @@ namespace Xamarin.Forms
                 SetRowSpan(view, bottom - top);
                 Add(view);
             }
-
-            public void AddHorizontal(View view)
-            {
-                Add(view, Count, 0);
-            }
-
-            public void AddVertical(View view)
-            {
-                Add(view, 0, Count);
-            }
         }
 
         internal override ElementCollection<View> CreateChildren()
@@ -192,16 +174,11 @@ namespace Xamarin.Forms
 
         public RowDefinitionCollection RowDefinitions { get { return (RowDefinitionCollection)GetValue(RowDefinitionsProperty); } set { SetValue(RowDefinitionsProperty, value); } }
         public ColumnDefinitionCollection ColumnDefinitions { get { return (ColumnDefinitionCollection)GetValue(ColumnDefinitionsProperty); } set { SetValue(ColumnDefinitionsProperty, value); } }
-        public double RowSpacing { get { return (double)GetValue(RowSpacingProperty); } set { SetValue(RowSpacingProperty, value); } }
         public double ColumnSpacing { get { return (double)GetValue(ColumnSpacingProperty); } set { SetValue(ColumnSpacingProperty, value); } }
 
-        public static int GetRow(BindableObject bindable) { return (int)bindable.GetValue(RowProperty); }
         public static void SetRow(BindableObject bindable, int value) { bindable.SetValue(RowProperty, value); }
-        public static int GetColumn(BindableObject bindable) { return (int)bindable.GetValue(ColumnProperty); }
         public static void SetColumn(BindableObject bindable, int value) { bindable.SetValue(ColumnProperty, value); }
-        public static int GetRowSpan(BindableObject bindable) { return (int)bindable.GetValue(RowSpanProperty); }
         public static void SetRowSpan(BindableObject bindable, int value) { bindable.SetValue(RowSpanProperty, value); }
-        public static int GetColumnSpan(BindableObject bindable) { return (int)bindable.GetValue(ColumnSpanProperty); }
         public static void SetColumnSpan(BindableObject bindable, int value) { bindable.SetValue(ColumnSpanProperty, value); }
     }
 
@@ -209,12 +186,6 @@ namespace Xamarin.Forms
     public enum AbsoluteLayoutFlags
     {
         None = 0,
-        XProportional = 1,
-        YProportional = 2,
-        WidthProportional = 4,
-        HeightProportional = 8,
-        PositionProportional = 3,
-        SizeProportional = 12,
         All = ~0
     }
 
@@ -225,16 +196,13 @@ namespace Xamarin.Forms
 
         public static Rectangle GetLayoutBounds(BindableObject bindable) { return (Rectangle)bindable.GetValue(LayoutBoundsProperty); }
         public static void SetLayoutBounds(BindableObject bindable, Rectangle bounds) { bindable.SetValue(LayoutBoundsProperty, bounds); }
-        public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) { return (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty); }
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) { bindable.SetValue(LayoutFlagsProperty, flags); }
     }
 
     public enum ScrollOrientation
     {
         Vertical,
-        Horizontal,
-        Both,
-        Neither
+        Horizontal
     }
 
     [ContentProperty("Content")]
@@ -312,8 +280,6 @@ namespace Xamarin.Forms
     public partial class Frame : ContentView
     {
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create("BorderColor", typeof(Color), typeof(Frame), Color.Default);
-        public static readonly BindableProperty HasShadowProperty = BindableProperty.Create("HasShadow", typeof(bool), typeof(Frame), true);
-        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create("CornerRadius", typeof(float), typeof(Frame), -1f);
 
         public Frame()
         {
@@ -321,7 +287,5 @@ namespace Xamarin.Forms
         }
 
         public Color BorderColor { get { return (Color)GetValue(BorderColorProperty); } set { SetValue(BorderColorProperty, value); } }
-        public bool HasShadow { get { return (bool)GetValue(HasShadowProperty); } set { SetValue(HasShadowProperty, value); } }
-        public float CornerRadius { get { return (float)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms' pages (Page, ContentPage, NavigationPage, MasterDetailPage), written from InstantApp's
-// callers: Appearing/Disappearing for the page that becomes / stops being visible, the back key, DisplayAlert and
-// DisplayActionSheet as tasks the device answers (through DeviceHost), toolbar items and the navigation bar settings.
+// callers: Appearing/Disappearing for the page that becomes / stops being visible, the back key, DisplayAlert
+// as a task the device answers (through DeviceHost), toolbar items and the navigation bar settings.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,7 +15,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TitleProperty = BindableProperty.Create("Title", typeof(string), typeof(Page), null);
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create("IconImageSource", typeof(ImageSource), typeof(Page), null);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create("Padding", typeof(Thickness), typeof(Page), default(Thickness));
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create("IsBusy", typeof(bool), typeof(Page), false);
 
         private bool _hasAppeared;
         private readonly ElementCollection<ToolbarItem> _toolbarItems;
@@ -26,14 +25,11 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler Appearing;
-        public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
         public ImageSource IconImageSource { get { return (ImageSource)GetValue(IconImageSourceProperty); } set { SetValue(IconImageSourceProperty, value); } }
         public FileImageSource Icon { get { return IconImageSource as FileImageSource; } set { IconImageSource = value; } }
         public Thickness Padding { get { return (Thickness)GetValue(PaddingProperty); } set { SetValue(PaddingProperty, value); } }
-        public bool IsBusy { get { return (bool)GetValue(IsBusyProperty); } set { SetValue(IsBusyProperty, value); } }
 
         public IList<ToolbarItem> ToolbarItems
         {
@@ -76,7 +72,6 @@ namespace Xamarin.Forms
                 return;
             _hasAppeared = false;
             OnDisappearing();
-            Disappearing?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>The phone's back key; true when the page handled it.</summary>
@@ -97,7 +92,6 @@ namespace Xamarin.Forms
 
         public void ForceLayout()
         {
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public Task DisplayAlert(string title, string message, string cancel)
@@ -111,19 +105,6 @@ namespace Xamarin.Forms
         {
             var done = new TaskCompletionSource<bool>();
             DeviceHost.Show("alert", title, message, new[] { accept, cancel }, answer => done.TrySetResult(answer == accept));
-            return done.Task;
-        }
-
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-        {
-            var done = new TaskCompletionSource<string>();
-            var all = new List<string>();
-            if (destruction != null)
-                all.Add(destruction);
-            all.AddRange(buttons ?? new string[0]);
-            if (cancel != null)
-                all.Add(cancel);
-            DeviceHost.Show("actionsheet", title, null, all.ToArray(), answer => done.TrySetResult(answer));
             return done.Task;
         }
 
@@ -158,9 +139,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
         public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
-        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null);
-        public static readonly BindableProperty TitleIconImageSourceProperty = BindableProperty.CreateAttached("TitleIconImageSource", typeof(ImageSource), typeof(NavigationPage), null);
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create("BarBackgroundColor", typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create("BarTextColor", typeof(Color), typeof(NavigationPage), Color.Default);
 
@@ -177,20 +155,12 @@ namespace Xamarin.Forms
             Add(_stack.Count, root);
         }
 
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-
         public Color BarBackgroundColor { get { return (Color)GetValue(BarBackgroundColorProperty); } set { SetValue(BarBackgroundColorProperty, value); } }
         public Color BarTextColor { get { return (Color)GetValue(BarTextColorProperty); } set { SetValue(BarTextColorProperty, value); } }
 
         public Page CurrentPage
         {
             get { return _stack.Count == 0 ? null : _stack[_stack.Count - 1]; }
-        }
-
-        public Page RootPage
-        {
-            get { return _stack.Count == 0 ? null : _stack[0]; }
         }
 
         internal IReadOnlyList<Page> Stack
@@ -208,14 +178,7 @@ namespace Xamarin.Forms
             get { return CurrentPage == null ? Enumerable.Empty<Page>() : new[] { CurrentPage }; }
         }
 
-        public static bool GetHasNavigationBar(BindableObject page) { return (bool)page.GetValue(HasNavigationBarProperty); }
         public static void SetHasNavigationBar(BindableObject page, bool value) { page.SetValue(HasNavigationBarProperty, value); }
-        public static bool GetHasBackButton(Page page) { return (bool)page.GetValue(HasBackButtonProperty); }
-        public static void SetHasBackButton(Page page, bool value) { page.SetValue(HasBackButtonProperty, value); }
-        public static string GetBackButtonTitle(BindableObject page) { return (string)page.GetValue(BackButtonTitleProperty); }
-        public static void SetBackButtonTitle(BindableObject page, string value) { page.SetValue(BackButtonTitleProperty, value); }
-        public static View GetTitleView(BindableObject bindable) { return (View)bindable.GetValue(TitleViewProperty); }
-        public static void SetTitleView(BindableObject bindable, View value) { bindable.SetValue(TitleViewProperty, value); }
 
         public Task PushAsync(Page page)
         {
@@ -233,7 +196,6 @@ namespace Xamarin.Forms
             Add(_stack.Count, page);
             if (shown)
                 page.SendAppearing();
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             return Task.CompletedTask;
         }
 
@@ -254,29 +216,7 @@ namespace Xamarin.Forms
                 page.SendDisappearing();
                 CurrentPage.SendAppearing();
             }
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync()
-        {
-            return PopToRootAsync(true);
-        }
-
-        public Task PopToRootAsync(bool animated)
-        {
-            if (_stack.Count <= 1)
-                return Task.CompletedTask;
-            var shown = NavigationModel.IsShown(this);
-            var top = CurrentPage;
-            while (_stack.Count > 1)
-                Remove(CurrentPage);
-            if (shown)
-            {
-                top.SendDisappearing();
-                CurrentPage.SendAppearing();
-            }
-            return Task.CompletedTask;
         }
 
         internal void InsertPageBefore(Page page, Page before)
@@ -325,39 +265,21 @@ namespace Xamarin.Forms
         }
     }
 
-    public partial class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page)
-        {
-            Page = page;
-        }
-
-        public Page Page { get; private set; }
-    }
-
     public enum MasterBehavior
     {
         Default,
-        SplitOnLandscape,
-        Split,
-        Popover,
-        SplitOnPortrait
+        Popover
     }
 
     public partial class MasterDetailPage : Page
     {
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create("IsPresented", typeof(bool), typeof(MasterDetailPage), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((MasterDetailPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
-        public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create("IsGestureEnabled", typeof(bool), typeof(MasterDetailPage), true);
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create("IsPresented", typeof(bool), typeof(MasterDetailPage), false, BindingMode.TwoWay);
         public static readonly BindableProperty MasterBehaviorProperty = BindableProperty.Create("MasterBehavior", typeof(MasterBehavior), typeof(MasterDetailPage), MasterBehavior.Default);
 
         private Page _master;
         private Page _detail;
 
-        public event EventHandler IsPresentedChanged;
-
         public bool IsPresented { get { return (bool)GetValue(IsPresentedProperty); } set { SetValue(IsPresentedProperty, value); } }
-        public bool IsGestureEnabled { get { return (bool)GetValue(IsGestureEnabledProperty); } set { SetValue(IsGestureEnabledProperty, value); } }
         public MasterBehavior MasterBehavior { get { return (MasterBehavior)GetValue(MasterBehaviorProperty); } set { SetValue(MasterBehaviorProperty, value); } }
 
         public Page Master
@@ -417,9 +339,6 @@ namespace Xamarin.Forms
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
@@ -512,15 +431,11 @@ namespace Xamarin.Forms
         public void InsertPageBefore(Page page, Page before) { Owner.InsertPageBefore(page, before); }
         public Task<Page> PopAsync() { return Owner.PopAsync(true); }
         public Task<Page> PopAsync(bool animated) { return Owner.PopAsync(animated); }
-        public Task PopToRootAsync() { return Owner.PopToRootAsync(true); }
-        public Task PopToRootAsync(bool animated) { return Owner.PopToRootAsync(animated); }
         public Task PushAsync(Page page) { return Owner.PushAsync(page, true); }
         public Task PushAsync(Page page, bool animated) { return Owner.PushAsync(page, animated); }
         public void RemovePage(Page page) { Owner.RemovePage(page); }
 
-        public Task<Page> PopModalAsync() { return PopModalAsync(true); }
-
-        public Task<Page> PopModalAsync(bool animated)
+        public Task<Page> PopModalAsync()
         {
             return Task.FromResult(PopModal());
         }
@@ -582,10 +497,7 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     public enum UIModalPresentationStyle
     {
         FullScreen,
-        FormSheet,
-        Automatic,
-        OverFullScreen,
-        PageSheet
+        FormSheet
     }
 
     /// <summary>iOS-only page settings: kept on the page, nothing on this phone reads them.</summary>

@@ -1,5 +1,5 @@
 // Stands in for Xamarin.Forms' resources, styles, triggers and behaviors (ResourceDictionary, Style, Setter,
-// DataTrigger, Behavior<T>), written from InstantApp's callers: keyed and implicit resources, styles with BasedOn,
+// DataTrigger, Behavior<T>), written from InstantApp's callers: keyed and implicit resources, styles,
 // data triggers whose setters apply while their binding equals their value and are taken back when it does not.
 using System;
 using System.Collections;
@@ -13,21 +13,10 @@ namespace Xamarin.Forms
     public partial class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-        private readonly List<ResourceDictionary> _merged = new List<ResourceDictionary>();
-
-        public ICollection<ResourceDictionary> MergedDictionaries
-        {
-            get { return _merged; }
-        }
 
         public int Count
         {
             get { return _values.Count; }
-        }
-
-        public ICollection<string> Keys
-        {
-            get { return _values.Keys; }
         }
 
         public void Add(string key, object value)
@@ -72,12 +61,7 @@ namespace Xamarin.Forms
 
         public bool TryGetValue(string key, out object value)
         {
-            if (_values.TryGetValue(key, out value))
-                return true;
-            for (var i = _merged.Count - 1; i >= 0; i--)
-                if (_merged[i].TryGetValue(key, out value))
-                    return true;
-            return false;
+            return _values.TryGetValue(key, out value);
         }
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
@@ -100,21 +84,12 @@ namespace Xamarin.Forms
         }
 
         public Type TargetType { get; private set; }
-        public Style BasedOn { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
-        public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 
-        private IEnumerable<Setter> AllSetters()
-        {
-            return BasedOn == null ? Setters : BasedOn.AllSetters().Concat(Setters);
-        }
-
         internal void Apply(BindableObject target)
         {
-            foreach (var setter in AllSetters())
+            foreach (var setter in Setters)
                 target.SetValueCore(setter.Property, setter.Value, false, true);
             if (target is VisualElement visual)
                 foreach (var trigger in Triggers)
@@ -126,7 +101,7 @@ namespace Xamarin.Forms
             if (target is VisualElement visual)
                 foreach (var trigger in Triggers)
                     trigger.DetachFrom(visual);
-            foreach (var setter in AllSetters())
+            foreach (var setter in Setters)
                 target.ClearStyleValue(setter.Property);
         }
     }
@@ -136,7 +111,6 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
     }
 
     public abstract partial class TriggerBase
@@ -243,24 +217,8 @@ namespace Xamarin.Forms
         }
     }
 
-    public abstract partial class Behavior : BindableObject
+    public abstract partial class Behavior<T> : BindableObject where T : BindableObject
     {
-        internal abstract void AttachTo(BindableObject bindable);
-        internal abstract void DetachFrom(BindableObject bindable);
-    }
-
-    public abstract partial class Behavior<T> : Behavior where T : BindableObject
-    {
-        internal override void AttachTo(BindableObject bindable)
-        {
-            OnAttachedTo((T)bindable);
-        }
-
-        internal override void DetachFrom(BindableObject bindable)
-        {
-            OnDetachingFrom((T)bindable);
-        }
-
         protected virtual void OnAttachedTo(T bindable)
         {
         }

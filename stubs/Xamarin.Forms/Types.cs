@@ -26,20 +26,13 @@ namespace Xamarin.Forms
         public TypeConverterAttribute(Type type)
         {
             ConverterType = type;
-            ConverterTypeName = type.AssemblyQualifiedName;
         }
 
         public Type ConverterType { get; private set; }
-        public string ConverterTypeName { get; private set; }
     }
 
     public abstract partial class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType)
-        {
-            return sourceType == typeof(string);
-        }
-
         public abstract object ConvertFromInvariantString(string value);
 
         internal static double[] Numbers(string value)
@@ -60,10 +53,6 @@ namespace Xamarin.Forms
             B = Clamp(b);
             A = Clamp(a);
             _mode = 1;
-        }
-
-        public Color(double r, double g, double b) : this(r, g, b, 1)
-        {
         }
 
         public double R { get; private set; }
@@ -87,8 +76,6 @@ namespace Xamarin.Forms
             return Math.Min(1, Math.Max(0, v));
         }
 
-        public static Color FromRgba(double r, double g, double b, double a) { return new Color(r, g, b, a); }
-        public static Color FromRgb(double r, double g, double b) { return new Color(r, g, b); }
         public static Color FromRgba(int r, int g, int b, int a) { return new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0); }
         public static Color FromRgb(int r, int g, int b) { return FromRgba(r, g, b, 255); }
         public static Color FromUint(uint argb) { return FromRgba((int)((argb >> 16) & 0xff), (int)((argb >> 8) & 0xff), (int)(argb & 0xff), (int)(argb >> 24)); }
@@ -105,8 +92,6 @@ namespace Xamarin.Forms
                 return Default;
             return FromUint(uint.Parse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
         }
-
-        public Color MultiplyAlpha(double alpha) { return new Color(R, G, B, A * alpha); }
 
         public override bool Equals(object obj)
         {
@@ -137,19 +122,13 @@ namespace Xamarin.Forms
         public static readonly Color Red = FromRgb(255, 0, 0);
         public static readonly Color Green = FromRgb(0, 128, 0);
         public static readonly Color Blue = FromRgb(0, 0, 255);
-        public static readonly Color Yellow = FromRgb(255, 255, 0);
-        public static readonly Color Orange = FromRgb(255, 165, 0);
         public static readonly Color Gray = FromRgb(128, 128, 128);
         public static readonly Color LightGray = FromRgb(211, 211, 211);
-        public static readonly Color DarkGray = FromRgb(169, 169, 169);
         public static readonly Color Silver = FromRgb(192, 192, 192);
-        public static readonly Color WhiteSmoke = FromRgb(245, 245, 245);
         public static readonly Color Aqua = FromRgb(0, 255, 255);
         public static readonly Color Pink = FromRgb(255, 192, 203);
         public static readonly Color PaleVioletRed = FromRgb(219, 112, 147);
         public static readonly Color DarkRed = FromRgb(139, 0, 0);
-        public static readonly Color Navy = FromRgb(0, 0, 128);
-        public static readonly Color Purple = FromRgb(128, 0, 128);
     }
 
     public partial class ColorTypeConverter : TypeConverter
@@ -292,7 +271,6 @@ namespace Xamarin.Forms
 
         public double Value { get; private set; }
         public GridUnitType GridUnitType { get; private set; }
-        public bool IsAbsolute { get { return GridUnitType == GridUnitType.Absolute; } }
         public bool IsAuto { get { return GridUnitType == GridUnitType.Auto; } }
         public bool IsStar { get { return GridUnitType == GridUnitType.Star; } }
 
@@ -363,12 +341,7 @@ namespace Xamarin.Forms
         Micro,
         Small,
         Medium,
-        Large,
-        Body,
-        Header,
-        Title,
-        Subtitle,
-        Caption
+        Large
     }
 
     public partial class FontSizeConverter : TypeConverter
@@ -397,13 +370,8 @@ namespace Xamarin.Forms
         }
 
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Text { get; } = new Keyboard("Text");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
         public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
 
         public override string ToString()
         {

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DataApi;
-using InstantClientLogic;
 using InstantClientLogic.Helpers;
 using InstantClientLogic.Model;
-using InstantClientLogic.Services;
 using Xunit;
 
 namespace InstantApp.Tests
@@ -21,9 +18,7 @@ namespace InstantApp.Tests
 
         public DataApiTests()
         {
-            Configuration.DataApiPath = new Uri(server.Url);
-            BaseService.authenticatedClient = null;
-            BaseService.reportingClient = null;
+            Fixture.NewEvent(server);
             h.Team = null;
             h.Tournament = null;
             h.Field = null;
@@ -34,43 +29,16 @@ namespace InstantApp.Tests
             server.Stop();
         }
 
-        /// <summary>
-        /// Creates an event and logs in with the mailed PIN, as AdminEditEvent and AdminLogin do.
-        /// </summary>
-        private async Task<iLEvent> Login()
-        {
-            PINHandler.StoreAdminEmail("org@example.com");
-            await h.CreateEvent(new iLEvent { Name = "Cup day", AdminEmail = "org@example.com" });
-            PINHandler.StoreAdminPIN(iLEvent.Encrypt(Regex.Match(server.Outbox.Last().Body, @"admin PIN .*? is (\d+)").Groups[1].Value));
-            PINHandler.StoreReportingName("Adm");
-            PINHandler.StoreReportingPIN(iLEvent.Encrypt(h.Event.__ReportingPIN));
-            return h.Event;
-        }
-
-        private async Task Tournament(iLTournament t, params string[] teams)
-        {
-            t.StartTime = h.Event.StartDate;
-            await h.CreateTournment(t);
-            foreach (var name in teams)
-                await h.CreateTeam(new iLTeam { Name = name, _TournamentId = t._id });
-        }
-
         private async Task Status(string status)
         {
             h.Event.Status = status;
             await h.UpdateEvent(h.Event);
         }
 
-        private Task Report(int match, int home, int away)
-        {
-            var m = h.Event.Matches[match];
-            return h.AddResult(new iLResult { _MatchId = m._id, _GroupId = m._GroupId, ScoreHome = home, ScoreAway = away, Status = "DONE", ReportedBy = "Adm" });
-        }
-
         [Fact]
         public async Task AdminLoginNeedsTheMailedPinAndReporterTheReportingPin()
         {
-            var e = await Login();
+            var e = h.Event;
             Assert.Matches("^iL-[0-9a-z]{7}$", e._id);
             Assert.True(string.IsNullOrEmpty(e.PinAdmin));
             Assert.Equal("org@example.com", server.Outbox.Last().To);
@@ -87,22 +55,22 @@ namespace InstantApp.Tests
         [Fact]
         public async Task RoundRobinScheduleResultsAndStandings()
         {
-            var e = await Login();
+            var e = h.Event;
             await h.CreateField(new iLField { Name = "Field 1" });
             var f2 = new iLField { Name = "Field 2" };
             await h.CreateField(f2);
             var t = new iLTournament { Name = "League", _FieldIds = h.Event.Fields[0]._id + ";" + f2._id };
-            await Tournament(t, "Ants", "Bees", "Cats", "Dogs");
+            await Fixture.AddTournament(t, "Ants", "Bees", "Cats", "Dogs");
 
             var ms = h.Event.Matches;
             Assert.Equal(6, ms.Count);
             Assert.Equal("Round 1 Match 2", ms[1].DisplayName);
             Assert.Equal("Field 2", ms[1].__FieldNameFromId);
             Assert.Equal(e.StartDate.AddMinutes(15), ms[2].StartTime);
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Report(0, 2, 1));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Fixture.Report(0, 2, 1, "DONE"));
 
             await Status("LIVE");
-            await Report(0, 2, 1);
+            await Fixture.Report(0, 2, 1, "DONE");
             var m = h.Event.Matches[0];
             Assert.Equal("DONE", m.State);
             Assert.Equal(2, m.ScoreHome);
@@ -121,8 +89,7 @@ namespace InstantApp.Tests
         [Fact]
         public async Task CupWinnersMoveOnToTheFinal()
         {
-            await Login();
-            await Tournament(new iLTournament { Name = "Cup", _TypeId = "CUP", Cup_PlayBronzeMatch = true }, "Ants", "Bees", "Cats", "Dogs");
+            await Fixture.AddTournament(new iLTournament { Name = "Cup", _TypeId = "CUP", Cup_PlayBronzeMatch = true }, "Ants", "Bees", "Cats", "Dogs");
             var ms = h.Event.Matches;
             Assert.Equal(new[] { "Semi final 1", "Semi final 2", "Bronze match", "Final" }, ms.Select(x => x.DisplayName));
             Assert.Equal("Winner Semi final 1", ms[3].TeamHomeName);
@@ -131,39 +98,38 @@ namespace InstantApp.Tests
             Assert.False(ms[3].__CanChangeState);
 
             await Status("LIVE");
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Report(0, 1, 1));
-            await Report(0, 1, 0);
-            await Report(1, 0, 2);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Fixture.Report(0, 1, 1, "DONE"));
+            await Fixture.Report(0, 1, 0, "DONE");
+            await Fixture.Report(1, 0, 2, "DONE");
             Assert.Equal("Ants", h.Event.Matches[3].TeamHomeName);
             Assert.Equal("Cats", h.Event.Matches[3].TeamAwayName);
             Assert.True(h.Event.Matches[3].__CanChangeState);
-            await Report(2, 2, 1);
-            await Report(3, 3, 0);
+            await Fixture.Report(2, 2, 1, "DONE");
+            await Fixture.Report(3, 3, 0, "DONE");
             Assert.Equal(new[] { "1", "4", "2", "3" }, h.Event.Teams.Select(x => x.__Cup_Result));
         }
 
         [Fact]
         public async Task GroupWinnerFillsThePlayoffPlaceholder()
         {
-            await Login();
-            await Tournament(new iLTournament { Name = "CL", _TypeId = "CL", CL_MaxTeamsPerGroup = 2, CL_AFinalsCount = 1 }, "Ants", "Bees", "Cats", "Dogs");
+            await Fixture.AddTournament(new iLTournament { Name = "CL", _TypeId = "CL", CL_MaxTeamsPerGroup = 2, CL_AFinalsCount = 1 }, "Ants", "Bees", "Cats", "Dogs");
             var final = h.Event.Matches[2];
             Assert.Equal("Group A Round 1 Match 1", h.Event.Matches[0].DisplayName);
             Assert.Equal("Playoffs Final", final.DisplayName);
             Assert.Equal("1. Group A", final.TeamHomeName);
 
             await Status("LIVE");
-            await Report(0, 0, 2);
+            await Fixture.Report(0, 0, 2, "DONE");
             var placeholder = h.Event.GetTeamWithId(h.Event.Matches[2]._TeamHomeId);
             Assert.Equal("Cats", placeholder.__DisplayName);
             Assert.Equal("Cats", h.Event.Matches[2].TeamHomeName);
-            await Assert.ThrowsAsync<InvalidOperationException>(() => Report(2, 1, 0));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Fixture.Report(2, 1, 0, "DONE"));
         }
 
         [Fact]
         public async Task ReloadKeepsTheSelectionAndStatisticsCountRequests()
         {
-            var e = await Login();
+            var e = h.Event;
             await h.CreateField(new iLField { Name = "Field 1" });
             h.Field = h.Event.Fields[0];
             var before = h.Event;

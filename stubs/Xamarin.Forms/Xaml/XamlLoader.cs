@@ -492,11 +492,6 @@ namespace Xamarin.Forms.Xaml
                 rd.Add((Style)value);
                 return;
             }
-            if (value is ResourceDictionary)
-            {
-                rd.MergedDictionaries.Add((ResourceDictionary)value);
-                return;
-            }
             throw new XamlParseException("Resources need an x:Key", c);
         }
 

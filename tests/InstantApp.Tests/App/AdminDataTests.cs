@@ -8,8 +8,6 @@ namespace InstantApp.Tests
 {
     public class AdminDataTests : AppTest
     {
-        private string _id;
-
         /// <summary>
         /// A PLAN event with two fields and tournaments of three teams each on the first field; returns the admin PIN.
         /// </summary>
@@ -33,26 +31,11 @@ namespace InstantApp.Tests
         }
 
         /// <summary>
-        /// Opens the seeded event and logs in as its admin; the phone shows AdminHome.
-        /// </summary>
-        private void Login(string pin)
-        {
-            _id = Handler.Current.Event._id;
-            Phone.Start();
-            Phone.Type("searchBox", _id);
-            Phone.Tap("imgLeft");
-            Phone.Tap("Administrator Menu");
-            Phone.Type("login", Fixture.Email);
-            Phone.Type("txtPin", pin);
-            Phone.Tap("btnOK");
-        }
-
-        /// <summary>
         /// The event as the server has it now.
         /// </summary>
         private iLEvent Saved()
         {
-            Handler.Current.GetEvent(_id);
+            Handler.Current.GetEvent(Handler.Current.Event._id);
             return Handler.Current.Event;
         }
 
@@ -193,9 +176,7 @@ namespace InstantApp.Tests
         public void ScheduleOpensOverviewOfAllMatches()
         {
             Fixture.LiveEvent(Server);
-            var id = Handler.Current.Event._id;
-            Phone.Start();
-            Phone.Type("searchBox", id);
+            Open();
             Phone.Tap("Schedule");
             Phone.Tap("Overview");
 

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using DataApi;
 using Device;
+using InstantClientLogic.Model;
 using Xamarin.Forms.Internals;
 
 namespace InstantApp.Tests
@@ -21,6 +22,31 @@ namespace InstantApp.Tests
             Directory.CreateDirectory(_folder);
             Server = DataServer.Start("http://127.0.0.1:0");
             Phone = new Phone(Server.Url, _folder);
+        }
+
+        /// <summary>
+        /// Starts the phone and opens the seeded event (Handler.Current.Event) by typing its id; returns the event.
+        /// </summary>
+        protected iLEvent Open()
+        {
+            var e = Handler.Current.Event;
+            Phone.Start();
+            Phone.WaitFor("== ListEvent");
+            Phone.Type("searchBox", e._id);
+            return e;
+        }
+
+        /// <summary>
+        /// Opens the seeded event and logs in as its admin; the phone shows AdminHome.
+        /// </summary>
+        protected void Login(string pin)
+        {
+            Open();
+            Phone.Tap("imgLeft");
+            Phone.Tap("Administrator Menu");
+            Phone.Type("login", Fixture.Email);
+            Phone.Type("txtPin", pin);
+            Phone.Tap("btnOK");
         }
 
         /// <summary>

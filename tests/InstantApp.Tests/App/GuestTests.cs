@@ -25,7 +25,7 @@ namespace InstantApp.Tests
             Fixture.LiveEvent(Server);
             // Hens beat Eels in the first semi final: Eels is third, the others are still in the cup
             Post(6, 1, 2, "DONE", "");
-            Open();
+            _event = Open();
             Phone.Tap("Teams");
             Assert.Contains("Matches Diff Points", Phone.Screen);
             InOrder("Ants", "Bees", "Dogs");
@@ -57,7 +57,7 @@ namespace InstantApp.Tests
         {
             Fixture.LiveEvent(Server);
             Handler.Current.CreateField(new iLField { Name = "Field 3" }).Wait();
-            Open();
+            _event = Open();
             Phone.Tap("Teams");
             Phone.TapRow(0);
             Phone.Back();
@@ -88,7 +88,7 @@ namespace InstantApp.Tests
         {
             Fixture.LiveEvent(Server);
             Post(2, 1, 0, "LIVE", "");
-            Open();
+            _event = Open();
             Phone.Tap("Results");
 
             Assert.DoesNotContain("Round 3", Phone.Screen);
@@ -103,7 +103,7 @@ namespace InstantApp.Tests
             try
             {
                 Fixture.LiveEvent(Server);
-                Open();
+                _event = Open();
                 Phone.Tap("Teams");
                 Phone.TapRow(0);
                 Phone.Back();
@@ -121,17 +121,6 @@ namespace InstantApp.Tests
             {
                 Configuration.RELOAD_TIME = reload;
             }
-        }
-
-        /// <summary>
-        /// Starts the phone and opens the seeded event by typing its id.
-        /// </summary>
-        private void Open()
-        {
-            _event = Handler.Current.Event;
-            Phone.Start();
-            Phone.WaitFor("== ListEvent");
-            Phone.Type("searchBox", _event._id);
         }
 
         /// <summary>

@@ -19,19 +19,8 @@ namespace InstantApp.Tests
         /// </summary>
         private void OpenMenu()
         {
-            var id = Handler.Current.Event._id;
-            Phone.Start();
-            Phone.Type("searchBox", id);
+            Open();
             Phone.Tap("imgLeft");
-        }
-
-        private void Login(string pin)
-        {
-            OpenMenu();
-            Phone.Tap("Administrator Menu");
-            Phone.Type("login", Fixture.Email);
-            Phone.Type("txtPin", pin);
-            Phone.Tap("btnOK");
         }
 
         [Fact]
@@ -196,8 +185,7 @@ namespace InstantApp.Tests
         public void SaveWithoutAdminRightsShowsNotAllowed()
         {
             Login(Fixture.NewEvent(Server));
-            while (Phone.Screen.Contains(ResX.Get("WelcomeTitle")))
-                Phone.Settle();
+            Gone(ResX.Get("WelcomeTitle"));
             PINHandler.StoreAdminPIN(iLEvent.Encrypt("0"));
             Phone.Tap("lbTitle");
             Phone.Type("txtName", "Other");

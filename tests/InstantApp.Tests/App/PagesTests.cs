@@ -12,9 +12,7 @@ namespace InstantApp.Tests
         public void EveryPageAndControlOfTheAppLoadsItsXaml()
         {
             Fixture.LiveEvent(Server);
-            var id = Handler.Current.Event._id;
-            Phone.Start();
-            Phone.Type("searchBox", id);
+            Open();
             Assert.True(Phone.WaitFor("Label lblHeading \"Summer Cup\""), Phone.Screen);
 
             var types = typeof(App).Assembly.GetTypes()

@@ -14,18 +14,15 @@ namespace InstantApp.Tests
         /// <summary>
         /// Seeds the live event (in PLAN when plan) and opens it on the phone by its id.
         /// </summary>
-        private void Open(bool plan = false)
+        private void OpenLiveEvent(bool plan = false)
         {
             Fixture.LiveEvent(Server);
-            _event = Handler.Current.Event;
             if (plan)
             {
-                _event.Status = "PLAN";
-                Handler.Current.UpdateEvent(_event).Wait();
+                Handler.Current.Event.Status = "PLAN";
+                Handler.Current.UpdateEvent(Handler.Current.Event).Wait();
             }
-            Phone.Start();
-            Phone.WaitFor("== ListEvent");
-            Phone.Type("searchBox", _event._id);
+            _event = Open();
         }
 
         private void Login(string name, string pin)
@@ -41,7 +38,7 @@ namespace InstantApp.Tests
         [Fact]
         public void NameAndReportingPinUnlockAndLockReportingLocksAgain()
         {
-            Open();
+            OpenLiveEvent();
             Login("", "1");
             Assert.IsType<ResultLogin>(Phone.Page);
             Assert.Equal(Color.Pink, Phone.Find<Entry>("txtName").BackgroundColor);
@@ -70,7 +67,7 @@ namespace InstantApp.Tests
         [Fact]
         public void SavedResultShowsInHistoryResultsAndStandings()
         {
-            Open();
+            OpenLiveEvent();
             Login("Rep", _event.__ReportingPIN);
             Phone.Tap("Schedule");
             Phone.TapRow(0);
@@ -99,11 +96,10 @@ namespace InstantApp.Tests
         [Fact]
         public void ResultOfAnEventInPlanIsRefused()
         {
-            Open(true);
+            OpenLiveEvent(true);
             Login("Rep", _event.__ReportingPIN);
             // the next notification shows once this one is gone
-            while (Phone.Screen.Contains(ReX.Get("ReportingEnabledTitle")))
-                DeviceHost.RunUntilIdle(50, 500);
+            Gone(ReX.Get("ReportingEnabledTitle"));
             Phone.Tap("Schedule");
             Phone.TapRow(0);
             Phone.Tap("homeUp");
@@ -115,7 +111,7 @@ namespace InstantApp.Tests
         [Fact]
         public void CupFinalWithoutItsTeamsCannotChangeState()
         {
-            Open();
+            OpenLiveEvent();
             Login("Rep", _event.__ReportingPIN);
             Phone.Tap("Schedule");
             Phone.Tap("League");
@@ -132,7 +128,7 @@ namespace InstantApp.Tests
         [Fact]
         public void ShareHandsTheEventToTheDevice()
         {
-            Open();
+            OpenLiveEvent();
             Phone.Tap("imgLeft");
             Phone.Tap("Share..");
 
@@ -144,7 +140,7 @@ namespace InstantApp.Tests
         [Fact]
         public void StatisticsCountTheEventAndTheServersHits()
         {
-            Open();
+            OpenLiveEvent();
             Phone.Tap("imgLeft");
             Phone.Tap("Statistics");
 
@@ -160,7 +156,7 @@ namespace InstantApp.Tests
         [Fact]
         public void LogoOpensDevInfo()
         {
-            Open();
+            OpenLiveEvent();
             Phone.Tap("Teams");
             Phone.TapRow(0);
             Phone.Back();

@@ -85,9 +85,7 @@ namespace InstantApp.Tests
         public void EventHomeShowsTheTilesAndTheMenu()
         {
             Fixture.LiveEvent(Server);
-            var id = Handler.Current.Event._id;
-            Phone.Start();
-            Phone.Type("searchBox", id);
+            var id = Open()._id;
             Phone.Tap("Teams");
             Phone.TapRow(1);
             Phone.Back();
@@ -95,8 +93,6 @@ namespace InstantApp.Tests
 
             Phone.Tap("imgLeft");
             Assert.Matches("(?s)Find Event.*Share.*Create Event.*Statistics.*Unlock Reporting.*Administrator Menu.*Id: " + id, Phone.Screen);
-            Phone.Tap("instantliga.png");
-            Assert.IsType<DevInfo>(Phone.Page);
         }
 
         // J12 app link

@@ -36,17 +36,10 @@ namespace InstantClientLogic.Helpers
             return JsonConvert.DeserializeObject<List<RecentEvent>>(json);
         }
 
-        private static void Store(RecentEvent item)
-        {
-            var list = Load();
-            list.RemoveAll(x => x._id == item._id);
-            list.Insert(0, item);
-            LocalPersistance.Intance.Set(_key_recent, JsonConvert.SerializeObject(list));
-        }
-
         public static void Add(string id, RecentType type)
         {
-            var item = Load().Find(x => x._id == id) ?? new RecentEvent() { _id = id };
+            var list = Load();
+            var item = list.Find(x => x._id == id) ?? new RecentEvent() { _id = id };
             var e = Handler.Current.Event;
             if (e != null && e._id == id)
             {
@@ -57,7 +50,9 @@ namespace InstantClientLogic.Helpers
             }
             if (type > item.Type)
                 item.Type = type;
-            Store(item);
+            list.Remove(item);
+            list.Insert(0, item);
+            LocalPersistance.Intance.Set(_key_recent, JsonConvert.SerializeObject(list));
         }
 
         public static void AddEvent(iLEvent e)

@@ -185,9 +185,7 @@ namespace InstantClientLogic.Model
 
         public async Task CreateTeam(iLTeam t)
         {
-            var e = await TeamServices.CreateTeam(Event, t).ConfigureAwait(false);
-            t._id = e.Teams.Last(x => !x._IsPlaceholderTeam)._id;
-            SetEvent(e);
+            SetEvent(await TeamServices.CreateTeam(Event, t).ConfigureAwait(false));
         }
 
         public async Task UpdateTeam(iLTeam t)

@@ -58,7 +58,10 @@ namespace InstantApp.Tests
             return pin;
         }
 
-        private static async Task AddTournament(iLTournament t, params string[] teams)
+        /// <summary>
+        /// A tournament starting with the event, its teams added one by one.
+        /// </summary>
+        public static async Task AddTournament(iLTournament t, params string[] teams)
         {
             var h = Handler.Current;
             t.StartTime = h.Event.StartDate;
