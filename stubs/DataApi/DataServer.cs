@@ -161,15 +161,16 @@ namespace DataApi
                 body = JsonConvert.SerializeObject(stat);
                 return 200;
             }
-            if (kind == "result" || kind == "resetpw")
+            if (kind == "resetpw")
+            {
+                // mailed to the event's admin whoever asks, the PIN never goes back in the answer
+                MailPin(e);
+                return 200;
+            }
+            if (kind == "result")
             {
                 if (!IsAllowed(req, e, null, e.PinResults))
                     return 401;
-                if (kind == "resetpw")
-                {
-                    MailPin(e);
-                    return 200;
-                }
                 var r = JsonConvert.DeserializeObject<iLResult>(input);
                 var match = e.GetMatchWithId(r._MatchId);
                 if (match == null)
@@ -196,6 +197,8 @@ namespace DataApi
                 if (kind == "event" && method == "DELETE")
                     return 200;
             }
+            // handed out in start time order (stable), as the app takes the first PLAN match as the next one
+            e.Matches = e.Matches.OrderBy(x => x.StartTime).ToList();
             Schedule.Recalc(e);
             body = JsonConvert.SerializeObject(e);
             return 200;

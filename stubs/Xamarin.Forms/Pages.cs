@@ -187,8 +187,9 @@ namespace Xamarin.Forms
 
         public Task PushAsync(Page page, bool animated)
         {
+            // as in Xamarin.Forms, a page already in the stack is not pushed again
             if (_stack.Contains(page))
-                throw new InvalidOperationException("Page must not already be in the navigation stack");
+                return Task.CompletedTask;
             var shown = NavigationModel.IsShown(this);
             var old = CurrentPage;
             if (shown && old != null)

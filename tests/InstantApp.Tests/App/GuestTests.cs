@@ -24,7 +24,7 @@ namespace InstantApp.Tests
         {
             Fixture.LiveEvent(Server);
             // Hens beat Eels in the first semi final: Eels is third, the others are still in the cup
-            Post(6, 1, 2, "DONE", "");
+            Post(2, 1, 2, "DONE", "");
             _event = Open();
             Phone.Tap("Teams");
             Assert.Contains("Matches Diff Points", Phone.Screen);
@@ -41,7 +41,7 @@ namespace InstantApp.Tests
             Phone.Tap("Teams");
             Phone.TapRow(0);
             Assert.DoesNotContain("pin_s.png", Phone.Screen);
-            Post(2, 0, 3, "DONE", "");
+            Post(4, 0, 3, "DONE", "");
             Phone.Find<ListView>("theList").BeginRefresh();
             Phone.Settle();
             InOrder("Cats", "Ants", "Bees", "Dogs");
@@ -87,7 +87,7 @@ namespace InstantApp.Tests
         public void ResultsNewestFirst()
         {
             Fixture.LiveEvent(Server);
-            Post(2, 1, 0, "LIVE", "");
+            Post(4, 1, 0, "LIVE", "");
             _event = Open();
             Phone.Tap("Results");
 
@@ -110,7 +110,7 @@ namespace InstantApp.Tests
                 Assert.Contains("\"2:1 \"", Phone.Screen);
                 Assert.True(Gone("New Result"));
 
-                Post(2, 1, 0, "LIVE", "Header");
+                Post(4, 1, 0, "LIVE", "Header");
                 Assert.True(Phone.WaitFor("\"1:0 Header\"", 3000), Phone.Screen);
                 Assert.Contains("New Result", Phone.Screen);
                 Assert.Contains("LIVE Ants  1  :  0  Cats", Phone.Screen);

@@ -78,14 +78,7 @@ namespace InstantApp.Tests
         public void SendPinMailsAgainAndTheThirdWrongPinCloses()
         {
             var pin = Fixture.NewEvent(Server);
-            var reportingPin = Handler.Current.Event.__ReportingPIN;
             OpenMenu();
-            Phone.Tap("Unlock Reporting"); // the PIN reset goes as the phone's reporter
-            Phone.Type("txtName", "Rep");
-            Phone.Type("txtPin", reportingPin);
-            Phone.Tap("btnOK");
-            Assert.True(Gone(ResX.Get("ReportingEnabledTitle")));
-            Phone.Tap("imgLeft");
             Phone.Tap("Administrator Menu");
             Phone.Type("login", Fixture.Email);
             Phone.Type("txtPin", "1");
@@ -94,6 +87,7 @@ namespace InstantApp.Tests
             Phone.Tap("btnReset");
             Phone.Answer(ResX.Get("Ok"));
             Assert.True(2 == Server.Outbox.Count, Phone.Screen);
+            Assert.Equal(Fixture.Email, Server.Outbox.Last().To);
             Assert.Contains("is " + pin, Server.Outbox.Last().Body);
 
             Phone.Tap("btnOK");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DataApi;
 using InstantApp.Views;
 using InstantClientLogic.Model;
@@ -85,11 +86,15 @@ namespace InstantApp.Tests
         public void EventHomeShowsTheTilesAndTheMenu()
         {
             Fixture.LiveEvent(Server);
+            // Bees' first planned match is moved to the end: the tile shows the one that now comes first
+            var moved = Handler.Current.Event.Matches.First(m => m.TeamHomeName == "Dogs" && m.TeamAwayName == "Bees");
+            moved.StartTime = moved.StartTime.AddHours(3);
+            Handler.Current.UpdateMatch(moved).Wait();
             var id = Open()._id;
             Phone.Tap("Teams");
             Phone.TapRow(1);
             Phone.Back();
-            Assert.Matches("(?s)\"Summer Cup\".*\"Bees, League\".*\"Dogs : Bees.*Field 2\".*\"Bees  1  :  1  Cats\"", Phone.Screen);
+            Assert.Matches("(?s)\"Summer Cup\".*\"Bees, League\".*\"Ants : Bees.*Field 1\".*\"Bees  1  :  1  Cats\"", Phone.Screen);
 
             Phone.Tap("imgLeft");
             Assert.Matches("(?s)Find Event.*Share.*Create Event.*Statistics.*Unlock Reporting.*Administrator Menu.*Id: " + id, Phone.Screen);
@@ -104,6 +109,9 @@ namespace InstantApp.Tests
             Phone.Start();
             Phone.OpenLink("https://dorvitor.example/event/" + id);
             Assert.Contains("Label lblHeading \"Summer Cup\"", Phone.Screen);
+            Phone.Tap("imgLeft");
+            Phone.Tap("Find Event..");
+            Assert.DoesNotContain("Crash", Phone.Screen);
 
             Phone.OpenLink("https://dorvitor.example/event/iL-0000000");
             Assert.IsType<ListEvent>(Phone.Page);
