@@ -333,7 +333,7 @@ namespace Device
         }
 
         /// <summary>
-        /// Runs the UI thread until it is idle and no HTTP request is under way.
+        /// Runs the UI thread until it is idle and no HTTP request or queued background work is under way.
         /// </summary>
         public void Settle(int timeoutMs = 30000)
         {
@@ -342,7 +342,7 @@ namespace Device
             while (quiet < 2 && clock.ElapsedMilliseconds < timeoutMs)
             {
                 DeviceHost.RunUntilIdle(150, timeoutMs);
-                quiet = Interlocked.Read(ref _requests) == 0 ? quiet + 1 : 0;
+                quiet = Interlocked.Read(ref _requests) == 0 && ThreadPool.PendingWorkItemCount == 0 ? quiet + 1 : 0;
             }
         }
 

@@ -63,6 +63,7 @@ namespace InstantApp.Tests
             Event("Winter Games", 240);
             var done = Event("Spring Fest", -240);
             Phone.Start();
+            Assert.True(Phone.WaitFor("Spring Fest"), Phone.Screen);
             Assert.Matches("(?s)-- Events at.*Summer Cup.*-- Comming events.*Winter Games.*-- Past events.*Spring Fest", Phone.Screen);
 
             Phone.Type("searchBox", "WINTER");
