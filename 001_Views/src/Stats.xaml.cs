@@ -98,6 +98,7 @@ namespace InstantApp
 					max = (stat.WebH[i] + stat.AppH[i]) > max ? (stat.WebH[i] + stat.AppH[i]) : max;
 				}
 				max *= 1.1;
+				Graph.Children.Clear();
 				for (int i = 0; i < 14; i++) {
 					int H1 = stat.AppH[i];
 					int H2 = stat.WebH[i];
@@ -120,7 +121,8 @@ namespace InstantApp
 					AbsoluteLayout.SetLayoutBounds(bb, new Rectangle(x1, h, w1, y1));
 					Graph.Children.Add(bb);
 				}
-			} catch (Exception) {
+			} catch (Exception ex) {
+				DisplayAlert(ReX.Get("ErrorTitle"), ex.Message, ReX.Get("Ok"));
 			}
 		}
 	}

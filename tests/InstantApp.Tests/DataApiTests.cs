@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using DataApi;
 using InstantClientLogic.Helpers;
 using InstantClientLogic.Model;
+using InstantClientLogic.Services;
 using Xunit;
 
 namespace InstantApp.Tests
@@ -104,6 +105,7 @@ namespace InstantApp.Tests
             Assert.Equal("Ants", h.Event.Matches[3].TeamHomeName);
             Assert.Equal("Cats", h.Event.Matches[3].TeamAwayName);
             Assert.True(h.Event.Matches[3].__CanChangeState);
+            Assert.Contains(h.Event.Matches[3], h.Event.Teams.Find(x => x.Name == "Ants").__Matches);
             await Fixture.Report(2, 2, 1, "DONE");
             await Fixture.Report(3, 3, 0, "DONE");
             Assert.Equal(new[] { "1", "4", "2", "3" }, h.Event.Teams.Select(x => x.__Cup_Result));
@@ -133,13 +135,14 @@ namespace InstantApp.Tests
             await h.CreateField(new iLField { Name = "Field 1" });
             h.Field = h.Event.Fields[0];
             var before = h.Event;
+            await EventServices.GetEvent(e._id, null, "web");
             await h.ReLoad();
             h.GetEvent(e._id);
             Assert.NotSame(before, h.Event);
             Assert.Same(h.Event.Fields[0], h.Field);
 
             var s = h.GetStat(e._id, null);
-            Assert.Equal(new[] { 2, 2, 0 }, new[] { s.App, s.Admin, s.Result });
+            Assert.Equal(new[] { 2, 1, 2, 0 }, new[] { s.App, s.Web, s.Admin, s.Result });
             Assert.Equal(14, s.AppH.Count);
             Assert.Equal(2, s.AppH.Sum());
         }

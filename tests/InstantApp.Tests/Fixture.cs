@@ -71,12 +71,12 @@ namespace InstantApp.Tests
         }
 
         /// <summary>
-        /// Reports a result of the event's n-th match as reporter "Adm".
+        /// Reports a result of the event's n-th match as reporter "Adm", now unless reportedAt is given.
         /// </summary>
-        public static Task Report(int match, int home, int away, string state, string comment = "")
+        public static Task Report(int match, int home, int away, string state, string comment = "", DateTime? reportedAt = null)
         {
             var m = Handler.Current.Event.Matches[match];
-            return Handler.Current.AddResult(new iLResult { _MatchId = m._id, _GroupId = m._GroupId, ScoreHome = home, ScoreAway = away, Status = state, Comment = comment, ReportedBy = "Adm", ReportedAt = DateTime.Now });
+            return Handler.Current.AddResult(new iLResult { _MatchId = m._id, _GroupId = m._GroupId, ScoreHome = home, ScoreAway = away, Status = state, Comment = comment, ReportedBy = "Adm", ReportedAt = reportedAt ?? DateTime.Now });
         }
     }
 }

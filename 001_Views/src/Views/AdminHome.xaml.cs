@@ -102,7 +102,7 @@ namespace InstantApp.Views
 
             if (maxStartTime != new DateTime())
             {
-                lbMatchesInfo.Text += " • " + ResX.Get("LastAt") + maxStartTime.ToString("dd-MMM hh:mm");
+                lbMatchesInfo.Text += " • " + ResX.Get("LastAt") + maxStartTime.ToString("dd-MMM HH:mm");
             }
 
             slMatchesWarnings.IsVisible = false;

@@ -49,6 +49,7 @@ namespace InstantApp.Views {
                     PINHandler.StoreReportingName("Adm");
                 PINHandler.StoreReportingPIN (iLEvent.Encrypt (Handler.Current.Event.__ReportingPIN));
                 RecentHandler.Add((Handler.Current.Event)._id, RecentHandler.RecentType.Admin);
+                loginAttempts = 0;
                 ((AdminHomeMenu)Nav.Get (typeof(AdminHomeMenu))).LoginFailed = false;
                 await this.Navigation.PopAsync (true); // close the page
                 iLBasePage.ShowMessage (ResX.Get("WelcomeTitle"), ResX.Get("WelcomeMsg"));
@@ -58,6 +59,7 @@ namespace InstantApp.Views {
                 loginAttempts++;
                 iLBasePage.ShowMessage (ResX.Get("ErrorTitle"), ResX.Get("IncorrectLoginMsg"), NotificationCenter.Info.Type.Error);
                 if (loginAttempts >= 3) {
+                    loginAttempts = 0;
                     await this.DisplayAlert (ResX.Get("WarningTitle"), ResX.Get("InvalidDataWrn"), ResX.Get("Ok"));
                     await this.Navigation.PopAsync (true); // close the page
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using InstantClientLogic.Helpers;
 using InstantClientLogic.Model;
 using Xamarin.Forms;
@@ -27,7 +28,8 @@ namespace InstantApp.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            Done?.Invoke();
+            if (!Navigation.NavigationStack.Contains(this))
+                Done?.Invoke();
         }
     }
 }

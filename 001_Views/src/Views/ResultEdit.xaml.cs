@@ -159,6 +159,12 @@ namespace InstantApp.Views
         }
         async void OnStatePlan(object sender, EventArgs e)
         {
+            if (!_match.__CanChangeState)
+            {
+                await DisplayAlert(ResX.Get("WarningTitle"), ResX.Get("CannotChangeStateWrn"), ResX.Get("Ok"));
+                return;
+            }
+
             _match.State = iLMatch.States[0];
             SetSliderValue(_match.State);
             IsDataModfied = true;

@@ -96,7 +96,7 @@ namespace InstantApp.Views
 
                 await Navigation.PushAsync(Nav.Get(typeof(UserListTeams)));
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { NotificationCenter.ShowMessage(ReX.Get("ErrorTitle"), ex.Message, NotificationCenter.Info.Type.Error); }
         }
 
 
@@ -108,7 +108,7 @@ namespace InstantApp.Views
 
                 await Navigation.PushAsync(Nav.Get(typeof(UserListMatch)));
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { NotificationCenter.ShowMessage(ReX.Get("ErrorTitle"), ex.Message, NotificationCenter.Info.Type.Error); }
         }
 
         async void OnResults(object sender, EventArgs e)
@@ -119,7 +119,7 @@ namespace InstantApp.Views
 
                 await Navigation.PushAsync(Nav.Get(typeof(UserListResults)));
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { NotificationCenter.ShowMessage(ReX.Get("ErrorTitle"), ex.Message, NotificationCenter.Info.Type.Error); }
         }
 
         private void EventUpdated()

@@ -65,7 +65,7 @@ namespace InstantApp.Views
 
         public async void OnGroupSelected(object sender, EventArgs tourEA)
         {
-            Handler.Current.Tournament = ((SelectTournmentPage.TournmentEventArgs)tourEA).theSelectedTournament;
+            Handler.Current.Tournament = ((SelectTournmentPage.TournmentEventArgs)tourEA).theSelectedTournament ?? Handler.Current.Tournament;
             theList.FilterOnGroup(null);
 
             var ea = (SelectTournmentPage.TournmentEventArgs)tourEA;

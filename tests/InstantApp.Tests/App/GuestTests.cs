@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using InstantApp.Views.Controls;
 using InstantClientLogic;
 using InstantClientLogic.Model;
 using Newtonsoft.Json;
@@ -75,6 +76,12 @@ namespace InstantApp.Tests
             screen = Phone.Screen;
             Assert.DoesNotContain("Match 1", screen);
             InOrder("Semi final 2", "Round 2 Match 2", "Round 3 Match 2");
+            // the field filter keeps the chosen tournament: the standings show the cup
+            Phone.Back();
+            Phone.Tap("Teams");
+            Assert.Contains("Stage", Phone.Screen);
+            Phone.Back();
+            Phone.Tap("Schedule");
             Phone.Tap("Field 2");
             Phone.Tap("League");
             InOrder("\"League\"", "Round 2 Match 1");
@@ -114,6 +121,8 @@ namespace InstantApp.Tests
                 Assert.True(Phone.WaitFor("\"1:0 Header\"", 3000), Phone.Screen);
                 Assert.Contains("New Result", Phone.Screen);
                 Assert.Contains("LIVE Ants  1  :  0  Cats", Phone.Screen);
+                Phone.Tap("New Result");
+                Assert.False(Phone.Find<NotificationView>("NotificationControl").IsVisible);
                 Assert.True(Gone("New Result"));
                 Assert.False(Phone.WaitFor("New Result", 1500));
             }

@@ -17,7 +17,6 @@ namespace InstantApp.Tests
 
             var types = typeof(App).Assembly.GetTypes()
                 .Where(t => !t.IsAbstract && (typeof(Page).IsAssignableFrom(t) || typeof(ContentView).IsAssignableFrom(t)) && t.GetConstructor(Type.EmptyTypes) != null)
-                .Where(t => t != typeof(Views.AdminEditMatch)) // needs its match: opened by the J21 test
                 .ToList();
             var failed = types.Where(t =>
             {

@@ -1,3 +1,4 @@
+using System;
 using InstantApp.Views;
 using InstantClientLogic.Helpers;
 using InstantClientLogic.Model;
@@ -94,6 +95,19 @@ namespace InstantApp.Tests
         }
 
         [Fact]
+        public void HistoryShowsTheDayOfAnEarlierResult()
+        {
+            Fixture.LiveEvent(Server);
+            var yesterday = DateTime.Now.AddDays(-1);
+            Fixture.Report(4, 1, 0, "LIVE", "", yesterday).Wait();
+            Open();
+            Phone.Tap("Schedule");
+            Phone.TapRow(0);
+
+            Assert.Contains("\"" + yesterday.ToString("ddd dd-MMM HH:mm") + "\"", Phone.Screen);
+        }
+
+        [Fact]
         public void ResultOfAnEventInPlanIsRefused()
         {
             OpenLiveEvent(true);
@@ -148,6 +162,11 @@ namespace InstantApp.Tests
                 "[\\s\\S]*xGoals\\s+Label num \"5\"[\\s\\S]*xGoalsAvg\\s+Label num \"2.5\"[\\s\\S]*Drift[\\s\\S]*xApp\\s+Label num \"1\"" +
                 "[\\s\\S]*xWeb\\s+Label num \"0\"[\\s\\S]*xResults\\s+Label num \"2\"", Phone.Screen);
             var graph = Phone.Find<AbsoluteLayout>("Graph");
+            Assert.Equal(28, graph.Children.Count);
+            // the phone leaves the app and comes back to the page
+            var page = Phone.Page;
+            page.SendDisappearing();
+            page.SendAppearing();
             Assert.Equal(28, graph.Children.Count);
             Assert.True(AbsoluteLayout.GetLayoutBounds(graph.Children[0]).Height > 0);
         }

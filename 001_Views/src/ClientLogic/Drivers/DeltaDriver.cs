@@ -20,7 +20,7 @@ namespace InstantClientLogic.Drivers
         }
         public override string ReadFromCacheRemoteElementsOnly(string cacheKey, string defaultValue, bool noSecureRequired)
         {
-            if (HasInternet) defaultValue = Cache.Get(cacheKey, defaultValue);
+            defaultValue = Cache.Get(cacheKey, defaultValue);
             return defaultValue;
         }
        

@@ -58,7 +58,7 @@ namespace InstantApp.Views
                 }
                 if (
                     (date.Date == DateTime.Now.Date) || 
-                    (((string)parameter).Split(',').Any())
+                    (((string)parameter)?.Split(',').Contains("short") == true)
                 )
                 {
                     return date.ToString("HH:mm");

@@ -169,11 +169,11 @@ namespace InstantApp.Views
         {
             if(IsCreateMode)
             {
-                OnCreateAction(sender, e);
+                await CallService(((EditView)GetPage()).Create);
             }
             else
             {
-                OnSaveAction(sender, e);
+                await CallService(((EditView)GetPage()).Save);
             }
         }
 

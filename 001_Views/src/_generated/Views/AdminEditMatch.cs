@@ -10,6 +10,7 @@ namespace InstantApp.Views {
 	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class AdminEditMatch : global::InstantApp.Views.EditView {
 		iLMatch _theMatch;
+		Action _callback;
 
 		public AdminEditMatch () : this (null)
 		{
@@ -17,6 +18,7 @@ namespace InstantApp.Views {
 
 		public AdminEditMatch(iLMatch match, Action callback) : this(match)
 		{
+			_callback = callback;
 		}
 
 		Color notSet = Color.Aqua;
@@ -28,6 +30,8 @@ namespace InstantApp.Views {
 
 			_theMatch = match;
 			BindingContext = _theMatch;
+			if (_theMatch == null)
+				return;
 
 			// Get associated tournament
 			iLTournament selTournament = _theMatch._parent.GetTournamentWithId(_theMatch._TournamentId);
@@ -78,6 +82,7 @@ namespace InstantApp.Views {
 			if (IsValid ()) {
 
 				await Handler.Current.UpdateMatch(_theMatch);
+				_callback?.Invoke();
 
 				return true;
 			} 

@@ -29,6 +29,8 @@ namespace InstantClientLogic.Services
                 throw new TimeoutException("Error connecting to the internet.");
 			} catch (Exception e)
 			{
+				if (e is UnauthorizedAccessException || e is TimeoutException)
+					throw;
 				System.Diagnostics.Debugger.Break();
 				throw new TaskCanceledException("Unknown Service Error", e);
 			}
@@ -37,8 +39,9 @@ namespace InstantClientLogic.Services
 		public static async Task<iLEvent> GetEvent(string EventId, string eventUrl, string type = "app")
 		{
 			Uri requestUri = new Uri(new Uri(Configuration.GetBaseUrl(eventUrl), Configuration.EVENT), EventId);
-            client.DefaultRequestHeaders.Add(type, "1");
-			HttpResponseMessage response = await client.GetAsync(requestUri);
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+			request.Headers.Add(type, "1");
+			HttpResponseMessage response = await client.SendAsync(request);
 			if (response.IsSuccessStatusCode)
 			{
 				iLEvent e = JsonConvert.DeserializeObject<iLEvent>(

@@ -20,7 +20,8 @@ namespace InstantClientLogic
 		/// </summary>
 		public static void SetTestingMode()
 		{
-			System.Diagnostics.Debugger.Break();
+			if (System.Diagnostics.Debugger.IsAttached)
+				System.Diagnostics.Debugger.Break();
 			DataApiPath = DataApiPathLocalhost;
 			IsTesting = true;
 		}

@@ -13,7 +13,7 @@ namespace InstantClientLogic.DriverStages
         }
         public override string ReadFromCacheRemoteElementsOnly(string cacheKey, string defaultValue, bool noSecureRequired)
         {
-            if (HasInternet) defaultValue = StageManager.Current.AppCache.Get(CacheFolderName, cacheKey, defaultValue);
+            defaultValue = StageManager.Current.AppCache.Get(CacheFolderName, cacheKey, defaultValue);
             return defaultValue;
         }
         public override string GetAll(string collectionPath)

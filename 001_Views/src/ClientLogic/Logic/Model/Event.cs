@@ -89,7 +89,7 @@ namespace InstantClientLogic.Model
                     }
                 }
             }
-            else {
+            else if (otherEvent.Games != null) {
                 foreach (bool result in otherEvent.Games.HasChangedProvider().Select(g => g.RefreshCalculatedPlayerProperties()))
                 {
 

@@ -111,7 +111,7 @@ namespace InstantApp.Views.Controls
 
             lblGroup.Text = Handler.Current.Tournament?.Name;
 
-            FilterTeamsOnGroup();
+            Init();
         }
 
         void OnItemTapped(object sender, ItemTappedEventArgs e)
@@ -133,7 +133,7 @@ namespace InstantApp.Views.Controls
         private void ShowPin(iLTeam current, iLTeam old)
         {
             theList.ItemsSource = null;
-            theList.ItemsSource = TeamsFiltered
+            theList.ItemsSource = ShowCup ? TeamsFiltered.OrderByDescending(t => t.MadeItTo) : TeamsFiltered
                                                 .OrderByDescending(t => t.Points)
                                                 .ThenByDescending(t => t.GoalDiff)
                                                 .ThenByDescending(t => t.GoalPos);

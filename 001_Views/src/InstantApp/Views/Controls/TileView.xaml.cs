@@ -8,13 +8,13 @@ namespace InstantApp.Views.Controls
 {
     public partial class TileView : ContentView
     {
-        public static List<TileView> List = new List<TileView>();
+        public static List<WeakReference<TileView>> List = new List<WeakReference<TileView>>();
 
         public TileView()
         {
             InitializeComponent();
 
-            List.Add(this);
+            List.Add(new WeakReference<TileView>(this));
         }
 
         public string Group { get; set; }
@@ -34,7 +34,7 @@ namespace InstantApp.Views.Controls
 
         {
             var tileView = (TileView)bindable;
-            var str = newValue.ToString();
+            var str = newValue?.ToString();
             tileView.lblHeading.Text = str;
         }
 

@@ -141,7 +141,10 @@ namespace InstantClientLogic.Model
 
         public async Task ReLoad()
         {
-            SetEvent(await EventServices.GetEvent(Event._id, Event.ServiceURL).ConfigureAwait(false));
+            var e = Event;
+            var fresh = await EventServices.GetEvent(e._id, e.ServiceURL).ConfigureAwait(false);
+            if (Event == e)
+                SetEvent(fresh);
         }
 
         public iLStat GetStat(string eventId, string url)

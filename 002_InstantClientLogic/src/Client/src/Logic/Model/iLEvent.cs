@@ -98,12 +98,15 @@ namespace InstantClientLogic.Model
                 ServiceURL = this.ServiceURL,
                 Status = this.Status,
                 IsPublic = IsPublic,
+                Culture = this.Culture,
+                Ip = this.Ip,
+                RecurringDays = this.RecurringDays,
                 _rev = _rev,
-                Teams = this.Teams,
-                Fields = this.Fields,
-                Tournaments = this.Tournaments,
-                Matches = this.Matches,
-                Results = this.Results,
+                Teams = this.Teams?.ToList(),
+                Fields = this.Fields?.ToList(),
+                Tournaments = this.Tournaments?.ToList(),
+                Matches = this.Matches?.ToList(),
+                Results = this.Results?.ToList(),
             };
         }
 

@@ -88,7 +88,7 @@ namespace InstantClientLogic.Model
                     return _matches;
                 _matches = new List<iLMatch>();
                 foreach (var m in Handler.Current.Event.Matches)
-                    if (m._TeamHomeId == _id || m._TeamAwayId == _id)
+                    if (m._TeamHomeId == _id || m._TeamAwayId == _id || m._Cup_TeamHomeWinnerId == _id || m._Cup_TeamAwayWinnerId == _id)
                         _matches.Add(m);
                 return _matches;
             }

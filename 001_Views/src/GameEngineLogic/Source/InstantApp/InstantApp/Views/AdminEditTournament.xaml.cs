@@ -35,7 +35,7 @@ namespace InstantApp.Views
             HeaderTile.IsCreateMode = string.IsNullOrEmpty(tourId);
             HandleMode(tourId);
             BindingContext = this;
-            lblFields.Text = viewModel.__FieldNamesFromIds;
+            lblFields.Text = viewModel?.__FieldNamesFromIds;
             if (HeaderTile.IsCreateMode)
                 txtName.Focus();
             InitDataChangeTracking(stackRoot);

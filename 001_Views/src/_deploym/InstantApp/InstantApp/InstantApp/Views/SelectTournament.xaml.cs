@@ -43,7 +43,7 @@ namespace InstantApp.Views
         protected override async void OnDisappearing()
         {
             base.OnDisappearing();
-            if (Navigation.ModalStack.Count > 0)
+            if (Navigation.ModalStack.Count > 0 && Navigation.ModalStack.Last() == this)
                 await Navigation.PopModalAsync();
         }
 

@@ -63,13 +63,7 @@ namespace InstantApp.Views.Controls
     void Close(NotificationCenter.Info info)
     {
       if (!isMessageShown) return;
-      Notification.IsVisible = true;
-      Result.IsVisible = false;
-      BackgroundColor = Color.DarkRed;
-      DisplayForMilliSecs = 2000;
-      lbTitle.Text = info.Title;
-      lbSubTitle.Text = info.Message;
-      AnimateShow();
+      Done();
     }
 
     void ShowError(NotificationCenter.Info info)
