@@ -26,17 +26,17 @@ namespace InstantClientLogic.Helpers
 
         public static void ShowMessage(string Title, string Message)
         {
-            ShowMessage(Title, Message, NotificationCenter.Info.Type.Info);
+            ShowMessage(Title, Message, Info.Type.Info);
         }
 
-        public static void ShowMessage(string Title, string Message, NotificationCenter.Info.Type Level)
+        public static void ShowMessage(string Title, string Message, Info.Type Level)
         {
             ShowMessage(Title, Message, Level, null);
         }
 
-        public static void ShowMessage(string Title, string Message, NotificationCenter.Info.Type Level, object obj)
+        public static void ShowMessage(string Title, string Message, Info.Type Level, object obj)
         {
-            InstantClientLogic.Helpers.NotificationCenter.Info info = new InstantClientLogic.Helpers.NotificationCenter.Info()
+            Info info = new Info()
             {
                 sender = null,
                 Title = Title,

@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using InstantClientLogic.LocalizationResources;
+using InstantClientLogic.Model;
+using InstantClientLogic.Services;
 
 namespace InstantClientLogic.Helpers
 {
@@ -8,14 +10,14 @@ namespace InstantClientLogic.Helpers
     {
         public static void StoreAdminEmail(string email)
         {
-            InstantClientLogic.Services.BaseService.authenticatedClient = null;
+            BaseService.authenticatedClient = null;
             LocalPersistance.Intance.Set(_key_adm_name, email);
         }
 
         public static void StoreAdminPIN(string pin)
         {
-            InstantClientLogic.Services.BaseService.authenticatedClient = null;
-            LocalPersistance.Intance.Set(InstantClientLogic.Model.Handler.Current.Event._id + _key_adm_pin, pin);
+            BaseService.authenticatedClient = null;
+            LocalPersistance.Intance.Set(Handler.Current.Event._id + _key_adm_pin, pin);
         }
 
         public static string LoadAdminEmail()
@@ -25,7 +27,7 @@ namespace InstantClientLogic.Helpers
 
         public static string LoadAdminPIN()
         {
-            return LocalPersistance.Intance.Get(InstantClientLogic.Model.Handler.Current.Event._id + _key_adm_pin);
+            return LocalPersistance.Intance.Get(Handler.Current.Event._id + _key_adm_pin);
         }
 
         public static bool IsAdminUnlocked
@@ -56,7 +58,7 @@ namespace InstantClientLogic.Helpers
             {
                 Task.Run(async () =>
                 {
-                    return await InstantClientLogic.Services.AuthServices.Validate(InstantClientLogic.Model.Handler.Current.Event).ConfigureAwait(false);
+                    return await AuthServices.Validate(Handler.Current.Event).ConfigureAwait(false);
                 }).Wait();
                 _IsAdminUnlocked = true;
                 return true;
@@ -70,14 +72,14 @@ namespace InstantClientLogic.Helpers
 
         public static void StoreReportingName(string email)
         {
-            InstantClientLogic.Services.BaseService.reportingClient = null;
+            BaseService.reportingClient = null;
             LocalPersistance.Intance.Set(_key_report_name, email);
         }
 
         public static void StoreReportingPIN(string pin)
         {
-            InstantClientLogic.Services.BaseService.reportingClient = null;
-            LocalPersistance.Intance.Set(InstantClientLogic.Model.Handler.Current.Event._id + _key_report_pin, pin);
+            BaseService.reportingClient = null;
+            LocalPersistance.Intance.Set(Handler.Current.Event._id + _key_report_pin, pin);
         }
 
         public static string LoadReportingName()
@@ -87,7 +89,7 @@ namespace InstantClientLogic.Helpers
 
         public static string LoadReportingPIN()
         {
-            return LocalPersistance.Intance.Get(InstantClientLogic.Model.Handler.Current.Event._id + _key_report_pin);
+            return LocalPersistance.Intance.Get(Handler.Current.Event._id + _key_report_pin);
         }
 
         
@@ -99,7 +101,7 @@ namespace InstantClientLogic.Helpers
                 {
                     
                     LoadReportingPIN();
-                    if (InstantClientLogic.Model.Handler.Current.Event.PinResults == LoadReportingPIN())
+                    if (Handler.Current.Event.PinResults == LoadReportingPIN())
                         return true;
                     else
                         return false;

@@ -8,7 +8,7 @@ namespace InstantClientLogic.Model
 {
 	public  class iLBase : INotifyPropertyChanged
 	{
-		protected bool _hasHanged;
+		protected bool _hasChanged;
 
 		public iLBase()
 		{}
@@ -29,12 +29,12 @@ namespace InstantClientLogic.Model
 
 		public virtual bool HasChanged()
 		{
-			return _hasHanged;
+			return _hasChanged;
 		}
 
 		public void Saved()
 		{
-			_hasHanged = false;
+			_hasChanged = false;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;

@@ -223,22 +223,22 @@ namespace InstantClientLogic.Model
         {
             if (team == null)
                 return null;
-            iLResult earliest = null;
+            iLResult latest = null;
             foreach (var res in Results)
             {
                 try
                 {
                     if (res.__Match._TeamAwayId == team._id || res.__Match._TeamHomeId == team._id)
                     {
-                        if (earliest == null || earliest.ServerCreatedTime < res.ServerCreatedTime)
+                        if (latest == null || latest.ServerCreatedTime < res.ServerCreatedTime)
                         {
-                            earliest = res;
+                            latest = res;
                         }
                     }
                 }
                 catch (Exception) { }
             }
-            return earliest;
+            return latest;
         }
         /// <summary>
         /// PIN code for entering results. Stored encrypted, share pin with teams or score keepers.
@@ -318,9 +318,7 @@ namespace InstantClientLogic.Model
                 arrMsg[i] = Convert.ToChar(t);
             }
 
-            var str2 = Uri.EscapeDataString(new string(arrMsg));
-
-            return str2;
+            return Uri.EscapeDataString(new string(arrMsg));
         }
 
         public static string Decrypt(string str)

@@ -23,8 +23,8 @@ namespace InstantClientLogic.Model
         /// <summary>
         /// Type id
         /// </summary>
-        public string _TypeId { get { return ___TypeId; } set { ___TypeId = value; OnPropertyChanged("_TypeId"); } }
-        string ___TypeId = "RR";
+        public string _TypeId { get { return _typeId; } set { _typeId = value; OnPropertyChanged("_TypeId"); } }
+        string _typeId = "RR";
 
         [JsonIgnore]
         public string __Type { get { return iLTournemanetType.GetList().Find(x => x._id.Equals(_TypeId)).Name; } }

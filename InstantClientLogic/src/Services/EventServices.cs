@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -12,14 +13,14 @@ namespace InstantClientLogic.Services
 {
 	public class EventServices : BaseService
 	{
-		public static async Task<System.Collections.Generic.List<iLEventShort>> GetShortEvents()
+		public static async Task<List<iLEventShort>> GetShortEvents()
 		{
 			try
 			{
 				Uri requestUri = new Uri(Configuration.DataApiPath, Configuration.EVENT);
 				HttpResponseMessage response = await client.GetAsync(requestUri);
 				if (response.IsSuccessStatusCode)
-					return JsonConvert.DeserializeObject<System.Collections.Generic.List<iLEventShort>>(
+					return JsonConvert.DeserializeObject<List<iLEventShort>>(
 					await response.Content.ReadAsStringAsync());
 				if (response.StatusCode == HttpStatusCode.MethodNotAllowed)
 				{

@@ -28,9 +28,6 @@ namespace InstantClientLogic.Services
 		public static async Task<iLEvent> DeleteMatch(iLEvent e, iLMatch theMatch)
 		{
 			Uri requestUri = new Uri(new Uri(new Uri(Configuration.GetBaseUrl(e.ServiceURL), e._id + "/"), Configuration.MATCH), theMatch._id);
-			StringContent content = new StringContent(
-				JsonConvert.SerializeObject(theMatch),
-				Encoding.UTF8, "application/json");
 			HttpResponseMessage response = await authenticatedClient.DeleteAsync(requestUri);
 			if (response.IsSuccessStatusCode)
 				return await EventServices.CreateEventFromResponse(response);

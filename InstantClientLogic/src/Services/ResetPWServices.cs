@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -20,8 +21,8 @@ namespace InstantClientLogic.Services
 			HttpResponseMessage response = await reportingClient.PutAsync(requestUri, content);
 			if (response.IsSuccessStatusCode)
 			{
-				if ((int)response.StatusCode == 205)
-					throw new System.InvalidOperationException();
+				if (response.StatusCode == HttpStatusCode.ResetContent)
+					throw new InvalidOperationException();
 				return;
 			}
 

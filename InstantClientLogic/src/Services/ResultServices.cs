@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -11,17 +12,17 @@ namespace InstantClientLogic.Services
 {
 	public class ResultServices : BaseService
 	{
-		public static async Task<iLEvent> AddResult(iLEvent e, iLResult newField)
+		public static async Task<iLEvent> AddResult(iLEvent e, iLResult newResult)
 		{
 			Uri requestUri = new Uri(new Uri(Configuration.GetBaseUrl(e.ServiceURL), e._id + "/"), Configuration.RESULT);
 			StringContent content = new StringContent(
-				JsonConvert.SerializeObject(newField),
+				JsonConvert.SerializeObject(newResult),
 				Encoding.UTF8, "application/json");
 			HttpResponseMessage response = await reportingClient.PostAsync(requestUri, content);
 			if (response.IsSuccessStatusCode)
 			{
-				if ((int)response.StatusCode == 205)
-					throw new System.InvalidOperationException();
+				if (response.StatusCode == HttpStatusCode.ResetContent)
+					throw new InvalidOperationException();
 				return await EventServices.CreateEventFromResponse(response);
 			}
 

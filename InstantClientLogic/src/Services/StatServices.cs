@@ -17,9 +17,8 @@ namespace InstantClientLogic.Services
 			HttpResponseMessage response = await client.GetAsync(requestUri);
 			if (response.IsSuccessStatusCode)
 			{
-				var root = JsonConvert.DeserializeObject<iLStat>(
+				return JsonConvert.DeserializeObject<iLStat>(
 					await response.Content.ReadAsStringAsync());
-				return root;
 			}
 			throw new TaskCanceledException("Unknown Service Error");
 		}

@@ -42,9 +42,6 @@ namespace InstantClientLogic.Services
 		public static async Task<iLEvent> DeleteTeam(iLEvent e, iLTeam team)
 		{
 			Uri requestUri = new Uri(new Uri(new Uri(Configuration.GetBaseUrl(e.ServiceURL), e._id + "/"), Configuration.TEAM), team._id);
-			StringContent content = new StringContent(
-				JsonConvert.SerializeObject(team),
-				Encoding.UTF8, "application/json");
 			HttpResponseMessage response = await authenticatedClient.DeleteAsync(requestUri);
 			if (response.IsSuccessStatusCode)
 				return await EventServices.CreateEventFromResponse(response);
