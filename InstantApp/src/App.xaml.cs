@@ -22,7 +22,7 @@ namespace InstantApp
         {
             Log.Listeners.Add(new DelegateLogListener((arg1, arg2) => { }));
 
-            InstantClientLogic.LocalPersistance.Intance = new XamarinPersistance();
+            LocalPersistance.Intance = new XamarinPersistance();
 
             InitializeComponent();
 

@@ -256,15 +256,15 @@ namespace InstantApp.Views
         {
             if (Handler.Current.Event != null && Handler.Current.Event._id == _theEvent._id && _theEvent.Status == "PLAN")
             {
-                var idif = _theEvent.StartDate - Handler.Current.Event.StartDate;
+                var diff = _theEvent.StartDate - Handler.Current.Event.StartDate;
                 foreach (var t in Handler.Current.Event.Tournaments)
                 {
-                    t.StartTime += idif;
+                    t.StartTime += diff;
                 }
             }
         }
 
-        private void SliderChanged(object sender, Xamarin.Forms.ValueChangedEventArgs e)
+        private void SliderChanged(object sender, ValueChangedEventArgs e)
         {
             var newStep = System.Math.Round(e.NewValue);
             theSlider.Value = newStep;

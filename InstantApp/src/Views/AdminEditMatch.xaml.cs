@@ -8,7 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace InstantApp.Views {
 	[XamlCompilation (XamlCompilationOptions.Compile)]
-	public partial class AdminEditMatch : global::InstantApp.Views.EditView {
+	public partial class AdminEditMatch : EditView {
 		iLMatch _theMatch;
 		Action _callback;
 
@@ -94,11 +94,11 @@ namespace InstantApp.Views {
 
 		async void OnSelectField (object sender, EventArgs e)
 		{
-			SelectFieldPage onePage = new SelectFieldPage (_theMatch._FieldId, false);
-			onePage.OnOkDelegate += OnFieldSelected;
+			SelectFieldPage selectPage = new SelectFieldPage (_theMatch._FieldId, false);
+			selectPage.OnOkDelegate += OnFieldSelected;
 
 			// Push selection on stack
-			await Navigation.PushModalAsync (onePage);
+			await Navigation.PushModalAsync (selectPage);
 		}
 		public async void OnFieldSelected(object sender, EventArgs fea)
 		{

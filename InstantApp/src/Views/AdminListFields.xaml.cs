@@ -45,9 +45,9 @@ namespace InstantApp.Views
             if (e.Item == null)
                 return;
 
-            iL.iLField obj = (iL.iLField)e.Item;
+            iL.iLField tappedField = (iL.iLField)e.Item;
             
-            await Navigation.PushAsync(new AdminEditField(obj._id), true);
+            await Navigation.PushAsync(new AdminEditField(tappedField._id), true);
         }
     }
 }

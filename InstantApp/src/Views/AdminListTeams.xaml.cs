@@ -78,8 +78,8 @@ namespace InstantApp.Views
         {
             theList.SelectedItem = null;
             if (e.Item == null) { return; }
-            var pce = new AdminEditTeam(((iLTeam)e.Item)._id);
-            await Navigation.PushAsync(pce, true);
+            var editPage = new AdminEditTeam(((iLTeam)e.Item)._id);
+            await Navigation.PushAsync(editPage, true);
         }
     }
 }

@@ -1,11 +1,13 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using Xamarin.Forms;
 
 namespace InstantApp.Views
 {
-    internal class NotNull : Xamarin.Forms.IValueConverter
+    internal class NotNull : IValueConverter
     {
-        object Xamarin.Forms.IValueConverter.Convert(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture)
+        object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
             {
@@ -16,15 +18,15 @@ namespace InstantApp.Views
             }
         }
 
-        object Xamarin.Forms.IValueConverter.ConvertBack(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture)
+        object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new global::System.NotSupportedException();
+            throw new NotSupportedException();
         }
     }
 
-    internal class NotADate : Xamarin.Forms.IValueConverter
+    internal class NotADate : IValueConverter
     {
-        object Xamarin.Forms.IValueConverter.Convert(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture)
+        object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
             {
@@ -39,15 +41,15 @@ namespace InstantApp.Views
             return true;
         }
 
-        object Xamarin.Forms.IValueConverter.ConvertBack(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture)
+        object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new global::System.NotSupportedException();
+            throw new NotSupportedException();
         }
     }
 
-    internal class FormatDate : Xamarin.Forms.IValueConverter
+    internal class FormatDate : IValueConverter
     {
-        object Xamarin.Forms.IValueConverter.Convert(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture)
+        object IValueConverter.Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             try
             {
@@ -70,9 +72,9 @@ namespace InstantApp.Views
             }
         }
 
-        object Xamarin.Forms.IValueConverter.ConvertBack(object value, global::System.Type targetType, object parameter, global::System.Globalization.CultureInfo culture)
+        object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new global::System.NotSupportedException();
+            throw new NotSupportedException();
         }
     }
 }

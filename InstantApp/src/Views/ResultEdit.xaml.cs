@@ -63,7 +63,7 @@ namespace InstantApp.Views
                 lblLine1.Text += (hasMultipleTournaments ? Configuration.SEPERATOR : "");
                 lblLine1.Text += _match.DisplayName;
                 lblLine2.Text = _match.__HumanStartDateTime;
-                lblLine2.Text += " (" + theTournament.Match_LengthMinutes.ToString() + InstantClientLogic.Helpers.ReX.Get("minUnits") + ")";
+                lblLine2.Text += " (" + theTournament.Match_LengthMinutes.ToString() + ReX.Get("minUnits") + ")";
                 lblLine3.Text = _match.__FieldNameFromId;
                 lblLine3.Text += hasLocationInformation ? Configuration.SEPERATOR : "";
                 lblLine3.Text += _match.__FieldLocationFromId;
@@ -276,8 +276,8 @@ namespace InstantApp.Views
         }
         void OnUnfocus(object sender, FocusEventArgs e)
         {
-            int a = 0;
-            if (!int.TryParse(((Entry)sender).Text, out a))
+            int score = 0;
+            if (!int.TryParse(((Entry)sender).Text, out score))
             {
                 ((Entry)sender).BackgroundColor = Color.Red;
                 return;
@@ -290,7 +290,7 @@ namespace InstantApp.Views
 
         private iLResult BuildResultItem()
         {
-            iLResult item = new iLResult()
+            return new iLResult()
             {
                 _EventId = Handler.Current.Event._id,
                 _GroupId = _match._GroupId,
@@ -302,7 +302,6 @@ namespace InstantApp.Views
                 ReportedBy = PINHandler.LoadReportingName(),
                 ReportedAt = DateTime.Now,
             };
-            return item;
         }
 
         protected override NotificationView GetNotificationView()

@@ -108,9 +108,9 @@ namespace InstantApp.Views
             }
             else
             {
-                foreach (viewField selectableField1 in selectableFieldsList)
+                foreach (viewField listedField in selectableFieldsList)
                 {
-                    selectableField1.IsSelected = false;
+                    listedField.IsSelected = false;
                 }
 
                 var selectableField = (viewField)e.Item;

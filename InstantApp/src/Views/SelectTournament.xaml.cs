@@ -53,7 +53,7 @@ namespace InstantApp.Views
         {
             _showFields = showFields;
 
-            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetModalPresentationStyle(Xamarin.Forms.PlatformConfiguration.iOSSpecific.UIModalPresentationStyle.FormSheet);
+            On<Xamarin.Forms.PlatformConfiguration.iOS>().SetModalPresentationStyle(UIModalPresentationStyle.FormSheet);
         
             InitializeComponent();
 
@@ -72,12 +72,12 @@ namespace InstantApp.Views
             };
             foreach (iLTournament t in Handler.Current.Event.Tournaments)
             {
-                itemView vt = new itemView()
+                itemView item = new itemView()
                 {
                     Name = t.Name,
                     Tour = t
                 };
-                gt.Add(vt);
+                gt.Add(item);
             }
             model.Add(gt);
 
@@ -90,12 +90,12 @@ namespace InstantApp.Views
                 };
                 foreach (iLField f in Handler.Current.Event.Fields)
                 {
-                    itemView vt = new itemView()
+                    itemView item = new itemView()
                     {
                         Name = f.Name,
                         Field = f
                     };
-                    gf.Add(vt);
+                    gf.Add(item);
                 }
                 model.Add(gf);
 
@@ -105,7 +105,7 @@ namespace InstantApp.Views
             theList.ItemsSource = model;
         }
  
-        private async void OnCancel(object sender, System.EventArgs e)
+        private async void OnCancel(object sender, EventArgs e)
         {
             await Navigation.PopModalAsync();
         }
@@ -122,12 +122,12 @@ namespace InstantApp.Views
             // Callback for selected tournament or field
             if (OnOkDelegate != null)
             {
-                itemView f = (itemView)e.Item ;
-                if (f.Tour != null)
+                itemView item = (itemView)e.Item ;
+                if (item.Tour != null)
                 {
                     var selectedTournament = new TournmentEventArgs()
                     {
-                        theSelectedTournament = f.Tour
+                        theSelectedTournament = item.Tour
                     };
                     OnOkDelegate(this, selectedTournament);
                 }
@@ -135,7 +135,7 @@ namespace InstantApp.Views
                 {
                     var selectedField = new TournmentEventArgs()
                     {
-                        theSelectedField = f.Field
+                        theSelectedField = item.Field
                     };
                     OnOkDelegate(this, selectedField);
                 }

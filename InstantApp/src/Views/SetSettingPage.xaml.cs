@@ -39,7 +39,7 @@ namespace InstantApp.Views
             if (LogoHandler.GetAvailableLogoPaths() == null) return;
             List<string> list = LogoHandler.GetAvailableLogoPaths();
             pickerLogoSetup.ItemsSource = list;
-            this.BindingContext.value = (string)(list.Count > 0 ? list[0] : "");
+            this.BindingContext.value = list.Count > 0 ? list[0] : "";
         }
     }
 }

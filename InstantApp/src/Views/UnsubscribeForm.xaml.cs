@@ -18,7 +18,7 @@ namespace InstantApp.Views
             UserDialogs.Instance.Loading().Hide();
         }
 
-        private void FormSubmit(object sender, System.EventArgs e)
+        private void FormSubmit(object sender, EventArgs e)
         {
 
             try {

@@ -194,8 +194,8 @@ namespace InstantApp.Views
             if ( res != null && Model.Handler.Current.LatestResultDateTime < res.ServerCreatedTime)
             {
                 Model.Handler.Current.LatestResultDateTime = res.ServerCreatedTime;
-                InstantClientLogic.Helpers.NotificationCenter.ShowMessage("New Result", res.ScoreHome.ToString() + ":" + res.ScoreAway.ToString() + " " + res.Comment, 
-                                                                            InstantClientLogic.Helpers.NotificationCenter.Info.Type.Info, res);
+                NotificationCenter.ShowMessage("New Result", res.ScoreHome.ToString() + ":" + res.ScoreAway.ToString() + " " + res.Comment, 
+                                                                            NotificationCenter.Info.Type.Info, res);
             }
         }
 	}

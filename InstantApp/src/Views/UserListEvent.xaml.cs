@@ -75,7 +75,7 @@ namespace InstantApp.Views
         private void FilterBindingList(string searchString)
         {
             bindingList = new ObservableCollection<Group>();
-            var busyEvents = Handler.Current.EventsShort.FindAll(x => x.Name.IndexOf(searchString, StringComparison.OrdinalIgnoreCase) >= 0);
+            var matchingEvents = Handler.Current.EventsShort.FindAll(x => x.Name.IndexOf(searchString, StringComparison.OrdinalIgnoreCase) >= 0);
 
             var recentEvents = RecentHandler.GetEvents();
             var recent = new Group { Heading = ResX.Get("Recent") };
@@ -96,7 +96,7 @@ namespace InstantApp.Views
             // active events
             var active = new Group { Heading = ResX.Get("Active") };
 
-            foreach (var evnt in busyEvents.FindAll(e => e.StartDate < DateTime.Now && e.EndDate > DateTime.Now).OrderByDescending(e => e.StartDate).ToList())
+            foreach (var evnt in matchingEvents.FindAll(e => e.StartDate < DateTime.Now && e.EndDate > DateTime.Now).OrderByDescending(e => e.StartDate).ToList())
             {
                 active.Add(evnt);
             }
@@ -109,7 +109,7 @@ namespace InstantApp.Views
             // comming events
             var comming = new Group { Heading = ResX.Get("Comming") };
 
-            foreach (var evnt in busyEvents.FindAll(e => e.StartDate > DateTime.Now).OrderBy(e => e.StartDate).ToList())
+            foreach (var evnt in matchingEvents.FindAll(e => e.StartDate > DateTime.Now).OrderBy(e => e.StartDate).ToList())
             {
                 comming.Add(evnt);
             }
@@ -122,7 +122,7 @@ namespace InstantApp.Views
             // completed events
             var completed = new Group { Heading = ResX.Get("Completed") };
 
-            foreach (var evnt in busyEvents.FindAll(e => e.EndDate < DateTime.Now).OrderByDescending(e => e.StartDate).ToList())
+            foreach (var evnt in matchingEvents.FindAll(e => e.EndDate < DateTime.Now).OrderByDescending(e => e.StartDate).ToList())
             {
                 completed.Add(evnt);
             }
@@ -148,7 +148,7 @@ namespace InstantApp.Views
             await Navigation.PopAsync();
         }
 
-        async void OnCreate(System.Object sender, System.EventArgs e)
+        async void OnCreate(object sender, EventArgs e)
         {
 
             await Navigation.PushAsync(Nav.Get(typeof(AdminEditEvent)), true);
@@ -182,7 +182,7 @@ namespace InstantApp.Views
         }
 
 
-        void Handle_Focused(object sender, Xamarin.Forms.FocusEventArgs e)
+        void Handle_Focused(object sender, FocusEventArgs e)
         {
             searchBox.TextColor = Color.Black;
         }

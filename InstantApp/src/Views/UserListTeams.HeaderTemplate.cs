@@ -21,7 +21,7 @@ namespace InstantApp.Views
 
             var stackTableHeading = new StackLayout
             {
-                BackgroundColor = (Xamarin.Forms.Color)GetStaticResource("listBackgroundColor"),
+                BackgroundColor = (Color)GetStaticResource("listBackgroundColor"),
                 Opacity = 1,
                 Margin = new Thickness(0),
                 Padding = new Thickness(8, 4, 8, 2),
@@ -66,7 +66,7 @@ namespace InstantApp.Views
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalOptions = LayoutOptions.Start,
                 Text = Converter.ResX.Get("MatchesTableHeading"),
-                TextColor = Xamarin.Forms.Color.Black,
+                TextColor = Color.Black,
                 HorizontalTextAlignment = TextAlignment.Start,
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -81,7 +81,7 @@ namespace InstantApp.Views
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Text = Converter.ResX.Get("DiffTableHeading"),
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
-                TextColor = Xamarin.Forms.Color.Black,
+                TextColor = Color.Black,
                 HorizontalTextAlignment = TextAlignment.Center,
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -99,7 +99,7 @@ namespace InstantApp.Views
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalOptions = LayoutOptions.End,
                 Text = Converter.ResX.Get("PointsTableHeading"),
-                TextColor = Xamarin.Forms.Color.Black,
+                TextColor = Color.Black,
                 HorizontalTextAlignment = TextAlignment.End,
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
@@ -144,7 +144,7 @@ namespace InstantApp.Views
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalOptions = LayoutOptions.End,
                 Text = Converter.ResX.Get("ResultCupTableHeading"),
-                TextColor = Xamarin.Forms.Color.Black,
+                TextColor = Color.Black,
                 HorizontalTextAlignment = TextAlignment.End,
                 Style = (Style)GetStaticResource("teamsListText")
             };

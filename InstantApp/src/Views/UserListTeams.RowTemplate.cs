@@ -7,7 +7,7 @@ namespace InstantApp.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserListTeams : Controls.iLBasePage
     {
-        private sealed partial class cz
+        private sealed partial class ItemTemplateLoader
         {
             /// <summary>
             /// Build the list cell of a team row (league or cup)

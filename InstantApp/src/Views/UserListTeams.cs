@@ -125,8 +125,8 @@ namespace InstantApp.Views
                     {
                         foreach (var team in Handler.Current.Event.Teams.Where(t => t._GroupId == g._id).OrderByDescending(t => t.MadeItTo))
                         {
-                            var tweam = new viewTeam { Type = group.Type, Team = team };
-                            group.Add(tweam);
+                            var teamItem = new viewTeam { Type = group.Type, Team = team };
+                            group.Add(teamItem);
                         }
 
                     }
@@ -137,8 +137,8 @@ namespace InstantApp.Views
                                                                         .ThenByDescending(t => t.GoalDiff)
                                                                         .ThenByDescending(t => t.GoalPos))
                         {
-                            var tweam = new viewTeam { Type = group.Type, Team = team };
-                            group.Add(tweam);
+                            var teamItem = new viewTeam { Type = group.Type, Team = team };
+                            group.Add(teamItem);
                         }
                     }
 
@@ -205,14 +205,14 @@ namespace InstantApp.Views
             {
                 return;
             }
-            var tmpTeam = Handler.Current.Team;
+            var previousTeam = Handler.Current.Team;
 
             if (Handler.Current.Team?._id != ((viewTeam)e.Item)?.Team._id)
                 Handler.Current.Team = ((viewTeam)e.Item).Team;
             else
                 Handler.Current.Team = null;
 
-            ShowPin(Handler.Current.Team,tmpTeam);
+            ShowPin(Handler.Current.Team,previousTeam);
           }
 
         private void ShowPin(iLTeam current,iLTeam old)

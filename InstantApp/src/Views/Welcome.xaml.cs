@@ -39,7 +39,7 @@ namespace InstantApp.Views
                 Reporter = PINHandler.LoadReportingName(),
                 Culture = System.Globalization.CultureInfo.CurrentCulture.ToString(),
                 LocalTime = DateTime.Now,
-                Event = LocalPersistance.Intance.Get("EVENT_KEY")
+                Event = LocalPersistance.Intance.Get(Handler.EVENT_KEY)
             };
 
             try
@@ -60,7 +60,7 @@ namespace InstantApp.Views
                     this.btnOK.IsVisible = startup.Blocking.ToLower().Contains("false");
                     return;
                 }
-                await Task.Run(new Action(tv));
+                await Task.Run(new Action(LoadEventOnAppearing));
             }
             catch (Exception logicException)
             {
@@ -85,7 +85,7 @@ namespace InstantApp.Views
             this.lblTitle.IsVisible = false;
             this.lblBody.IsVisible = false;
             this.btnOK.IsVisible = false;
-            Task.Run(new Action(tx));
+            Task.Run(new Action(LoadEventOnOk));
         }
 
         private void DoneLoadingEvent()
@@ -101,12 +101,12 @@ namespace InstantApp.Views
                 Navigation.PushAsync(Nav.Get(typeof(UserHomeMenu)), false);
             }
         }
-        private void tv()
+        private void LoadEventOnAppearing()
         {
             CallService(Handler.Current.LoadEvent,DoneLoadingEvent, ActivitySpinner);
         }
 
-        private void tx()
+        private void LoadEventOnOk()
         {
             CallService(Handler.Current.LoadEvent, DoneLoadingEvent, ActivitySpinner);
         }

@@ -69,12 +69,12 @@ namespace InstantApp.Views
             if((DateTime.UtcNow - lastSave).TotalMilliseconds < 500 ) return;
             lastSave = DateTime.UtcNow;
 
-            var f = sender as InstantApp.View.ButtonWithHud;
-            f.runAsyncAction(true, "Saving...");
+            var saveButton = sender as InstantApp.View.ButtonWithHud;
+            saveButton.runAsyncAction(true, "Saving...");
             Model.UpdateAndSave(delegate(iDbElement el){ 
-				f.signalAsyncActionComplete(true, "Saved!"); 
+				saveButton.signalAsyncActionComplete(true, "Saved!"); 
 			}, delegate(Exception ex) {
-				f.signalAsyncActionComplete(false, "Fail"); 
+				saveButton.signalAsyncActionComplete(false, "Fail"); 
 			});
 
         }

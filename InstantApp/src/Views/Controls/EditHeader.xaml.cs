@@ -212,7 +212,7 @@ namespace InstantApp.Views
                 {
                     if (ShowInfo)
                     {
-                        NotificationCenter.ShowMessage(InstantApp.Views.Converter.ResX.Get("SuccesTitle"), "", NotificationCenter.Info.Type.Success);
+                        NotificationCenter.ShowMessage(ResX.Get("SuccesTitle"), "", NotificationCenter.Info.Type.Success);
                     }
                     if (BackOnSave)
                     {
@@ -231,24 +231,24 @@ namespace InstantApp.Views
             {
                 if (e is TimeoutException)
                 {
-                    NotificationCenter.ShowMessage(InstantApp.Views.Converter.ResX.Get("ErrorTitle"), InstantApp.Views.Converter.ResX.Get("NoInternetConnectionWrn"), NotificationCenter.Info.Type.Error);
+                    NotificationCenter.ShowMessage(ResX.Get("ErrorTitle"), ResX.Get("NoInternetConnectionWrn"), NotificationCenter.Info.Type.Error);
                     Debugger.Break();
                 }
                 else
                 {
                     if (e is UnauthorizedAccessException)
                     {
-                        NotificationCenter.ShowMessage(InstantApp.Views.Converter.ResX.Get("ErrorTitle"), InstantApp.Views.Converter.ResX.Get("NotAllowedWrn"), NotificationCenter.Info.Type.Error);
+                        NotificationCenter.ShowMessage(ResX.Get("ErrorTitle"), ResX.Get("NotAllowedWrn"), NotificationCenter.Info.Type.Error);
                     }
                     else
                     {
                         if (e is InvalidOperationException)
                         {
-                            NotificationCenter.ShowMessage(InstantApp.Views.Converter.ResX.Get("ErrorTitle"), InstantApp.Views.Converter.ResX.Get("CannotBeChangedNowWrn"), NotificationCenter.Info.Type.Error);
+                            NotificationCenter.ShowMessage(ResX.Get("ErrorTitle"), ResX.Get("CannotBeChangedNowWrn"), NotificationCenter.Info.Type.Error);
                         }
                         else
                         {
-                            NotificationCenter.ShowMessage(InstantApp.Views.Converter.ResX.Get("ErrorTitle"), InstantApp.Views.Converter.ResX.Get("NoInternetConnectionWrn"), NotificationCenter.Info.Type.Error);
+                            NotificationCenter.ShowMessage(ResX.Get("ErrorTitle"), ResX.Get("NoInternetConnectionWrn"), NotificationCenter.Info.Type.Error);
                             Debugger.Break();
                         }
                     }

@@ -115,9 +115,9 @@ namespace InstantApp.Views.Controls
 
         private static void IsEntryEnabledChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            bool isValueChanged = (bool)newValue;
+            bool isEnabled = (bool)newValue;
             EntryLableView card = (EntryLableView)bindable;
-            card.IsEntryEnabled = isValueChanged;
+            card.IsEntryEnabled = isEnabled;
 
         }
 

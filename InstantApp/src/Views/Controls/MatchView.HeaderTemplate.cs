@@ -31,13 +31,12 @@ namespace InstantApp.Views.Controls
                 };
                 stackTableHeading.Children.Add(heading);
 
-                var grpHeaderTemplate = new ViewCell
+                return new ViewCell
                 {
                     StyleId = "grpHeaderTemplate",
                     Height = 24d,
                     View = stackTableHeading
                 };
-                return grpHeaderTemplate;
             });
         }
 

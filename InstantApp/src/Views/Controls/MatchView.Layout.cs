@@ -74,7 +74,7 @@ namespace InstantApp.Views.Controls
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalOptions = LayoutOptions.Center,
-                Text = (string)((IMarkupExtension)new ResxExtension { Text = "NoMatchesHelp" }).ProvideValue(null),
+                Text = (string)new ResxExtension { Text = "NoMatchesHelp" }.ProvideValue(null),
             };
             labelStack.Children.Add(lblNoEntries);
             listStack.Children.Add(labelStack);

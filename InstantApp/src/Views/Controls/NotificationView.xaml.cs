@@ -11,7 +11,7 @@ namespace InstantApp.Views.Controls
   public partial class NotificationView : ContentView
   {
     static bool isMessageShown = false;
-    Rectangle startPos = new Rectangle(0, (double)-0.4, 1, 0.2);
+    Rectangle startPos = new Rectangle(0, -0.4, 1, 0.2);
     uint DisplayForMilliSecs = 2200;
 
     public NotificationView()
@@ -191,8 +191,8 @@ namespace InstantApp.Views.Controls
       try
       {
         var items = Navigation.NavigationStack;
-        var t = getPage(this).GetType();
-        return items[items.Count - 1].GetType() == t;
+        var pageType = getPage(this).GetType();
+        return items[items.Count - 1].GetType() == pageType;
       }
       catch { }
       return false;

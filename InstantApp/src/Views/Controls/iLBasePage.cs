@@ -26,8 +26,8 @@ namespace InstantApp.Views.Controls
 
         protected virtual void Notifications(bool active)
         {
-            var NotificationView = this.GetNotificationView();
-            NotificationView?.Activate(active);
+            var notificationView = this.GetNotificationView();
+            notificationView?.Activate(active);
         }
 
         protected virtual NotificationView GetNotificationView()
@@ -81,7 +81,7 @@ namespace InstantApp.Views.Controls
 
         public virtual async void OnBack(object sender, EventArgs e)
         {
-            await (this).Navigation.PopAsync();
+            await Navigation.PopAsync();
         }
     }  
 }

@@ -6,7 +6,7 @@ using InstantApp.Views.Controls;
 
 namespace InstantApp.Views.Converter
 {
-    public class MaxMinBehavior : Behavior<Controls.EntryLableView>
+    public class MaxMinBehavior : Behavior<EntryLableView>
     {
 		EntryLableView theCrtl;
 
@@ -46,13 +46,13 @@ namespace InstantApp.Views.Converter
 
 		void OnTextChanged(object sender, System.ComponentModel.PropertyChangedEventArgs  e)
 		{
-			bool isValid = !int.TryParse(((Entry)sender).Text, out int idat);
+			bool isError = !int.TryParse(((Entry)sender).Text, out int idat);
 
 			if (idat > MaxValue || idat < MinValue)
 			{
-				isValid = true;
+				isError = true;
 			}
-				theCrtl.IsError = isValid;
+				theCrtl.IsError = isError;
 		}
     }
 }

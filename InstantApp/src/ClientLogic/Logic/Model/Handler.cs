@@ -41,7 +41,7 @@ namespace InstantClientLogic.Model
                 tasks.Add( folderToDelete.DeleteAsync() );
                 
             }
-            System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
+            Task.WaitAll(tasks.ToArray());
 
         }
         public void GetActiveEvents(eventList success, error fail)
